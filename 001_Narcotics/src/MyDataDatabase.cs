@@ -18,9 +18,9 @@ namespace Narcotics
 			conn.CreateTable<MyData>();
 		}
 
-		public IEnumerable<MyData> GetMyData(string Querryhere)
+		public IEnumerable<MyData> GetMyData(string query)
 		{
-			return (conn.Query<MyData>(Querryhere)).ToList();
+			return (conn.Query<MyData>(query)).ToList();
 		}
 		public string AddMyData(MyData service)
 		{
