@@ -181,7 +181,7 @@ namespace Narcotics
         // Hold each COMPLETED arrest's subject restrained at their scene for the custody window,
         // with the uniform patrolling the scene. Ends when the hold elapses or NarcCase is solved.
         static readonly List<Posted> _posted = new List<Posted>();
-        sealed class Posted { public Human Subject; public Human Enforcer; public NewGameLocation GuardLoc; public float NextWander; public float HoldUntil; public bool OpenCase; public bool Searched; }
+        sealed class Posted { public Human Subject; public Human Enforcer; public NewGameLocation GuardLoc; public float NextWander; public float HoldUntil; public bool OpenCase; public bool Searched; public float GuardUntil; }
         static readonly System.Random _rng = new System.Random();
         static void TickPosted()
         {
@@ -203,6 +203,9 @@ namespace Narcotics
                 }
                 // re-hold the restraint each tick.
                 try { ((Actor)p.Subject).ai.SetRestrained(true, 2f); } catch { }
+                // After ArrestGuardMinutes the uniform goes back to its own patrol; the subject
+                // stays cuffed for the rest of the hold.
+                if (p.Enforcer != null && Herd.NowHours() >= p.GuardUntil) { Log($"officer {NarcoticsPlugin.Name(p.Enforcer)} ends the guard over {NarcoticsPlugin.Name(p.Subject)}."); try { Herd.Release(p.Enforcer); } catch { } p.Enforcer = null; }
                 // every ~20s re-apply the uniform's patrol of the scene.
                 if (p.Enforcer != null && !Dead(p.Enforcer) && Time.time >= p.NextWander)
                 {
@@ -245,6 +248,7 @@ namespace Narcotics
             try { Operation.OnArrestMade(); } catch { }
             // queue the scene for the per-tick guard (+release) hold.
             Posted p = new Posted { Subject = Subject, Enforcer = selfArrest ? null : Enforcer, OpenCase = _openCase, HoldUntil = Herd.NowHours() + Math.Max(0.25f, NarcoticsConfig.ArrestHoldHours), Searched = false };
+            p.GuardUntil = Herd.NowHours() + NarcoticsConfig.ArrestGuardMinutes / 60f;
             if (p.Enforcer != null)
             {
                 try { p.GuardLoc = ((Actor)Subject).currentGameLocation; } catch { }   // the custody location they'll be watched in
@@ -297,7 +301,7 @@ namespace Narcotics
 
         // a walkable node ADJACENT to a scene node (NULL when none is found; the caller
         // then uses the scene node itself).
-        static NewNode AdjacentWalkable(NewNode n)
+        internal static NewNode AdjacentWalkable(NewNode n)
         {
             try
             {

@@ -66,9 +66,8 @@ internal static class Diagnostics
         catch (Exception e) { L.LogWarning($"[Narcotics]  city dump error: {e.Message}"); }
 
         L.LogInfo("[Narcotics]  --- drug-ish item presets (name scan) ---");
-        // force makes the preset search run even if a preset was already found, so the name
-        // matches are always logged.
-        DrugItem.FindBasePreset(force: true); // logs matches itself
+        // logAll makes the preset scan log every drug-ish name it matches.
+        DrugItem.FindBasePreset(logAll: true); // logs matches itself
 
         L.LogInfo("[Narcotics]  --- lab-reading furniture clusters (name scan) ---");
         try
@@ -107,7 +106,7 @@ internal static class Diagnostics
         L.LogInfo("[Narcotics] ===== DRUG SMOKE TEST =====");
         try
         {
-            var drug = DrugItem.CreateDrug("NarcMysteryDrugA", "Mystery Drug A", researched: null);
+            var drug = DrugItem.CreateDrug("NarcMysteryDrugA", "Mystery Drug A", forceBase: null);
             // Stops before any dose is created when the preset cannot be built.
             if (drug == null) { L.LogWarning("[Narcotics]  drug create FAILED (see [item] logs; run the substrate dump for item names)"); return; }
             var pl = Player.Instance;
@@ -528,9 +527,9 @@ internal static class Diagnostics
             try { n = pl.currentNode; } catch { }
             try { r = n != null ? n.room : null; } catch { }
             if (r == null) { L.LogWarning("[Narcotics]  no current room - stand inside a room and retry"); return; }
-            // force is true because this test runs without claiming a lab, and it dresses whatever
-            // room the player is standing in.
-            var placed = LabSiting.DressRoom(r, force: true);
+            // DressRoom has no lab check, so this test dresses whatever room the player is standing
+            // in; verbose logs each cluster.
+            var placed = LabSiting.DressRoom(r, verbose: true);
             L.LogInfo($"[Narcotics]  TEST furniture spawn: placed {placed.Count} cluster(s) in the room you're standing in. Look around (see [lab] log lines for per-cluster detail).");
         }
         catch (Exception e) { L.LogWarning($"[Narcotics]  TestSpawnFurnitureHere error: {e.Message}"); }

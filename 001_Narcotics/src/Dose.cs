@@ -508,6 +508,22 @@ namespace Narcotics
             catch { return false; }
         }
 
+        /// <summary>
+        /// A world dose that can still be picked up: false for null, for a freed or deleted item
+        /// (zero Pointer, as HeldBy checks) and for one already in someone's inventory, so a stash
+        /// dose the player took is never moved into an NPC's hands.
+        /// </summary>
+        internal static bool Alive(Interactable it)
+        {
+            try
+            {
+                if (it == null) { return false; }
+                if (((Il2CppInterop.Runtime.InteropTypes.Il2CppObjectBase)it).Pointer == System.IntPtr.Zero) { return false; }
+                return it.inInventory == null;
+            }
+            catch { return false; }
+        }
+
         private static string SafePresetName(InteractablePreset p)
         {
             // Falls back to the Unity object name when the preset name is empty or cannot be read,

@@ -160,6 +160,76 @@ namespace Narcotics
             return null;
         }
 
+        /// Hard hold: the pinned goal at top priority and forced as the current goal on every call,
+        /// so routine goals cannot pull the mover away (cook at the lab, buyer at the meet, arrests).
+        static void Assert(Human mover, NewNode node, NewGameLocation loc, AIGoalPreset preset)
+        {
+            NewAIGoal g = PinGoal(mover, node, loc, preset);
+            if (g == null) return;
+            try { g.basePriority = 100000f; g.priority = 100000f; g.isActive = true; } catch { }
+            try { ((Actor)mover).ai.currentGoal = g; } catch { }
+        }
+
+        /// Soft hold: the goal gets top priority once, when it is created; the current goal is
+        /// never forced, so normal walking and action insertions still play on long walks.
+        static void AssertSoft(Human mover, NewNode node, NewGameLocation loc, AIGoalPreset preset)
+        {
+            PinGoal(mover, node, loc, preset);
+        }
+
+        /// Drops the mover's pin and removes its goal (priorities zeroed first, as Cook does). A
+        /// mover with no pin is left alone.
+        internal static void Release(Human mover)
+        {
+            try
+            {
+                if (mover == null) return;
+                int id = mover.humanID;
+                Pin pin;
+                if (!_pins.TryGetValue(id, out pin)) return;
+                _pins.Remove(id);
+                NewAIController ai = null;
+                try { ai = ((Actor)mover).ai; } catch { }
+                NewAIGoal g = FindGoalByPtr(ai, pin.GoalPtr);
+                if (g == null) return;
+                try { g.basePriority = 0f; g.priority = 0f; g.isActive = false; } catch { }
+                try { g.Remove(); } catch { }
+            }
+            catch (Exception e) { Log("Release error: " + e.Message); }
+        }
+
+        /// The mover's pinned goal for this node and preset: reused while the AI still holds it,
+        /// else the old goal is removed and a new one created and pinned. A null preset means the
+        /// walk goal (the run goal when there is none).
+        static NewAIGoal PinGoal(Human mover, NewNode node, NewGameLocation loc, AIGoalPreset preset)
+        {
+            NewAIController ai = null;
+            try { ai = ((Actor)mover).ai; } catch { }
+            if (ai == null) return null;
+            if (preset == null)
+            {
+                try { var rc = RoutineControls.Instance; if (rc != null) { preset = rc.toGoWalkGoal; if (preset == null) preset = rc.toGoGoal; } } catch { }
+                if (preset == null) return null;
+            }
+            int id = mover.humanID;
+            IntPtr nodePtr = node.Pointer, presetPtr = preset.Pointer;
+            Pin pin;
+            if (_pins.TryGetValue(id, out pin))
+            {
+                NewAIGoal old = FindGoalByPtr(ai, pin.GoalPtr);
+                if (old != null && pin.NodePtr == nodePtr && pin.PresetPtr == presetPtr) return old;
+                // A new target (or a goal the AI dropped): the stale goal goes before the new one.
+                if (old != null) { try { old.basePriority = 0f; old.priority = 0f; old.isActive = false; old.Remove(); } catch { } }
+            }
+            NewAIGoal g = null;
+            try { g = ai.CreateNewGoal(preset, NowHours(), 9999f, node, null, loc, null, null, -2); }
+            catch (Exception e) { Log("CreateNewGoal threw for " + NarcoticsPlugin.Name(mover) + ": " + e.Message); return null; }
+            if (g == null) return null;
+            try { g.basePriority = 100000f; g.priority = 100000f; g.isActive = true; } catch { }
+            _pins[id] = new Pin { GoalPtr = g.Pointer, NodePtr = nodePtr, PresetPtr = presetPtr };
+            return g;
+        }
+
         static void Log(string m) { NarcoticsPlugin.Log.LogInfo("[Narcotics][herd] " + m); }
 
     }

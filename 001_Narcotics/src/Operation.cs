@@ -104,6 +104,7 @@ namespace Narcotics
         private static bool _cookActive;
 
         private static int _cookBatchesLeft;
+        private static float _nextBatchGT;
 
         private static float _nextSellScan;
 
@@ -681,6 +682,126 @@ namespace Narcotics
             return CameraFrameScore(node, IntPtr.Zero, out c, out a, out e);
         }
         private static bool IsNodeCameraVisible(NewNode node) { return CameraFrameScore(node) >= 0f; }
+        /// <summary>
+        /// The best film spot on this node (lowest SpotScore) among cameras other than excludeCam:
+        /// 0 or more means filmed, -1 not filmed. The outs give that spot's camera, off-axis angle
+        /// and eye distance (IntPtr.Zero and -1 when not filmed).
+        /// </summary>
+        private static float CameraFrameScore(NewNode node, IntPtr excludeCam, out IntPtr cam, out float offAxisDeg, out float eyeM)
+        {
+            cam = IntPtr.Zero; offAxisDeg = -1f; eyeM = -1f;
+            if (node == null) return -1f;
+            EnsureFilmSpots();
+            IntPtr np; try { np = node.Pointer; } catch { return -1f; }
+            List<int> lst;
+            if (!_spotsByNode.TryGetValue(np, out lst)) return -1f;
+            float best = -1f;
+            for (int i = 0; i < lst.Count; i++)
+            {
+                FilmSpot fs = _filmSpots[lst[i]];
+                if (excludeCam != IntPtr.Zero && fs.Cam == excludeCam) continue;
+                float sc = SpotScore(fs.Eye, fs.OffAxis);
+                if (best < 0f || sc < best) { best = sc; cam = fs.Cam; offAxisDeg = fs.OffAxis; eyeM = fs.Eye; }
+            }
+            return best;
+        }
+        /// <summary>
+        /// The film-spot node nearest from, between minM and maxM away, whose camera is not
+        /// excludeCam; null when none. outsideOnly true keeps only outdoor (street-level) spots.
+        /// </summary>
+        private static NewNode NearestCameraVisibleNode(Vector3 from, float minM, float maxM, IntPtr excludeCam, bool outsideOnly)
+        {
+            EnsureFilmSpots();
+            NewNode best = null;
+            float bestD = float.MaxValue;
+            for (int i = 0; i < _filmSpots.Count; i++)
+            {
+                FilmSpot fs = _filmSpots[i];
+                if (fs.Node == null) continue;
+                if (excludeCam != IntPtr.Zero && fs.Cam == excludeCam) continue;
+                if (outsideOnly && !fs.Outside) continue;
+                float d = Vector3.Distance(from, fs.Pos);
+                if (d < minM || d > maxM) continue;
+                if (d < bestD) { bestD = d; best = fs.Node; }
+            }
+            return best;
+        }
+        /// <summary>
+        /// Where the buyer stands beside the dealer: a walkable neighbour of the meet node, off
+        /// doorways, filmed by cam when one such neighbour is. Never null while meetNode is set:
+        /// falls back to any walkable neighbour, then to the meet node itself.
+        /// </summary>
+        private static NewNode BuyerNodeNear(NewNode meetNode, IntPtr cam)
+        {
+            if (meetNode == null) return null;
+            NewNode best = null;
+            bool bestFilmed = false;
+            try
+            {
+                var e = meetNode.accessToOtherNodes.GetEnumerator();
+                while (e.MoveNext())
+                {
+                    NewNode m = e.Current.Key; NewNode.NodeAccess a = e.Current.Value;
+                    if (m == null || a == null) continue;
+                    bool walk = false; try { walk = a.walkingAccess; } catch { }
+                    if (!walk || !Standable(m) || IsDoorway(m)) continue;
+                    bool filmed = cam != IntPtr.Zero && FilmedBy(m, cam);
+                    if (best == null || (filmed && !bestFilmed)) { best = m; bestFilmed = filmed; }
+                }
+            }
+            catch { }
+            return best ?? Arrest.AdjacentWalkable(meetNode) ?? meetNode;
+        }
+        /// <summary>
+        /// Another film spot of the same camera within maxM of from, off doorways, with the best
+        /// SpotScore; null when there is none (the pair then stay where they are).
+        /// </summary>
+        private static NewNode NearbySameCamSpot(NewNode from, IntPtr cam, float maxM)
+        {
+            if (from == null || cam == IntPtr.Zero) return null;
+            EnsureFilmSpots();
+            IntPtr fp; Vector3 pos;
+            try { fp = from.Pointer; pos = from.position; } catch { return null; }
+            NewNode best = null;
+            float bestSc = float.MaxValue;
+            for (int i = 0; i < _filmSpots.Count; i++)
+            {
+                FilmSpot fs = _filmSpots[i];
+                if (fs.Cam != cam || fs.Node == null) continue;
+                try { if (fs.Node.Pointer == fp) continue; } catch { continue; }
+                if (Vector3.Distance(pos, fs.Pos) > maxM) continue;
+                if (!Standable(fs.Node) || IsDoorway(fs.Node)) continue;
+                float sc = SpotScore(fs.Eye, fs.OffAxis);
+                if (sc < bestSc) { bestSc = sc; best = fs.Node; }
+            }
+            return best;
+        }
+        private static bool FilmedBy(NewNode n, IntPtr cam)
+        {
+            try
+            {
+                List<int> lst;
+                if (!_spotsByNode.TryGetValue(n.Pointer, out lst)) return false;
+                for (int i = 0; i < lst.Count; i++) if (_filmSpots[lst[i]].Cam == cam) return true;
+            }
+            catch { }
+            return false;
+        }
+        private static bool Standable(NewNode n)
+        {
+            try { return !(n.isObstacle || n.isInaccessable || n.noAccess || !n.isConnected); } catch { return false; }
+        }
+        /// A node with a door on any of its accesses.
+        private static bool IsDoorway(NewNode n)
+        {
+            try
+            {
+                var e = n.accessToOtherNodes.GetEnumerator();
+                while (e.MoveNext()) { var a = e.Current.Value; if (a != null && a.door != null) return true; }
+            }
+            catch { }
+            return false;
+        }
 
         private static string BinName(FurnitureLocation fl) { try { return fl == null || fl.furniture == null ? "?" : fl.furniture.name; } catch { return "?"; } }
         /// <summary>
@@ -773,6 +894,7 @@ namespace Narcotics
                     // arrival.
                     _cookSessionStart = -1f;
                     _cookBatchesLeft = Math.Max(1, NarcoticsConfig.CookBatchesPerSession);
+                    _nextBatchGT = 0f;
                     Log("cook heading to the lab for a " + NarcoticsConfig.CookShiftHours.ToString("0.#") + "h shift: up to " + _cookBatchesLeft + " dose(s) ON DEMAND (made only when the dealer runs dry); the shift clock starts when they arrive.");
                 }
                 // A cook reacting to something is released so the game's reaction can play.
@@ -805,9 +927,11 @@ namespace Narcotics
                     return;
                 }
                 // Batches are made on demand. None is made while any dealer still holds or has
-                // stocked doses, or while the lab stash still has some.
-                if (_cookBatchesLeft > 0 && DealerDry() && LabStashCount() <= 0)
+                // stocked doses, or while the lab stash still has some, or within
+                // CookBatchGapHours of the session's previous batch.
+                if (_cookBatchesLeft > 0 && DealerDry() && LabStashCount() <= 0 && Herd.NowHours() >= _nextBatchGT)
                 {
+                    _nextBatchGT = Herd.NowHours() + NarcoticsConfig.CookBatchGapHours;
                     // One batch creates CookStashCap doses, with a minimum of one, on the cook.
                     // The next ticks move them to the stash one at a time.
                     Dose.CreateMany(CookHuman, Math.Max(1, NarcoticsConfig.CookStashCap));
@@ -903,8 +1027,9 @@ namespace Narcotics
                     if (Herd.IsReacting(dl.H)) continue;
                     NewNode dpos0 = null; try { dpos0 = dl.H.currentNode; } catch { }
                     if (dpos0 == null) continue;
-                    // A forced sale looks for buyers within 400 m, and a normal one within 150 m.
-                    float summon = _forceSale ? 400f : 150f;
+                    // A forced sale looks for buyers within 400 m, and a normal one within
+                    // BuyerSearchRangeM (at least 2 m, as PickPasserBy reads it).
+                    float summon = _forceSale ? 400f : Math.Max(2f, NarcoticsConfig.BuyerSearchRangeM);
                     NewNode buyerSpot = null;
                     // The best case is a buyer near a spot seen by a camera other than the drop's
                     // camera, so the sale is filmed apart from the drop.
@@ -1206,9 +1331,9 @@ namespace Narcotics
                             }
                             catch { }
                         }
-                        // A dealer waits 2 game-hours between sales whether or not the transfer
-                        // worked.
-                        _jobDealer.NextSell = Herd.NowHours() + 2f;
+                        // A dealer waits DealerSellIntervalHours between sales whether or not the
+                        // transfer worked.
+                        _jobDealer.NextSell = Herd.NowHours() + NarcoticsConfig.DealerSellIntervalHours;
                         Log("SOLD: " + NarcoticsPlugin.Name(_jobDealer.H) + " -> buyer " + NarcoticsPlugin.Name(_jobBuyer) + " x" + (sold ? 1 : 0) + " (buyer holds " + Dose.CountIn(_jobBuyer) + "; " + Buyers.Count + " buyer(s) total).");
                         EndJob();
                         break;
@@ -1623,6 +1748,19 @@ namespace Narcotics
                 return true;
             }
             catch (Exception e) { Log("TickCaseResolution error: " + e.Message); return false; }
+        }
+        /// <summary>
+        /// A reachable node inside the lab for h, cached in _labNode. Until one resolves the lab's
+        /// anchor node is returned uncached, so a reachable node replaces it once the lab streams.
+        /// </summary>
+        private static NewNode LabNode(Human h)
+        {
+            if (Lab == null) return null;
+            if (_labNode != null) return _labNode;
+            NewNode n = null;
+            try { if (h != null) n = h.FindSafeTeleport(Lab, false, true); } catch { }
+            if (n != null) { _labNode = n; return n; }
+            try { return Lab.anchorNode; } catch { return null; }
         }
         /// <summary>
         /// Returns a random free lab node that is not an equipment anchor and not the cook's

@@ -3,6 +3,8 @@ using System;
 using Xamarin.Forms;
 using System.IO;
 
+[assembly: Dependency(typeof(Narcotics.Droid.Android_SQLite))]
+
 namespace Narcotics.Droid
 {
     public class Android_SQLite : ISQLite
