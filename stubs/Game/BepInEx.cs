@@ -134,8 +134,6 @@ namespace BepInEx.Configuration
             else if (saveOnInit) Save();
         }
 
-        public IEnumerable<ConfigEntryBase> Entries => _entries.Values;
-
         public ConfigEntryBase Find(string section, string key) => _entries.TryGetValue((section, key), out var e) ? e : null;
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null)
@@ -218,7 +216,7 @@ namespace BepInEx.Logging
     [Flags]
     public enum LogLevel { None = 0, Fatal = 1, Error = 2, Warning = 4, Message = 8, Info = 16, Debug = 32, All = 63 }
 
-    public interface ILogSource : IDisposable { string SourceName { get; } }
+    public interface ILogSource { string SourceName { get; } }
 
     public interface ILogListener : IDisposable { void LogEvent(object sender, LogEventArgs eventArgs); }
 
@@ -242,24 +240,13 @@ namespace BepInEx.Logging
             Console.WriteLine(args.ToString());
             foreach (var l in new List<ILogListener>(Logger.Listeners)) l.LogEvent(this, args);
         }
-        public void LogFatal(object data) => Log(LogLevel.Fatal, data);
-        public void LogError(object data) => Log(LogLevel.Error, data);
         public void LogWarning(object data) => Log(LogLevel.Warning, data);
-        public void LogMessage(object data) => Log(LogLevel.Message, data);
         public void LogInfo(object data) => Log(LogLevel.Info, data);
-        public void LogDebug(object data) => Log(LogLevel.Debug, data);
-        public void Dispose() { Logger.Sources.Remove(this); }
     }
 
     public static class Logger
     {
         public static ICollection<ILogListener> Listeners { get; } = new List<ILogListener>();
-        public static ICollection<ILogSource> Sources { get; } = new List<ILogSource>();
-        public static ManualLogSource CreateLogSource(string sourceName)
-        {
-            var s = new ManualLogSource(sourceName);
-            Sources.Add(s);
-            return s;
-        }
+        public static ManualLogSource CreateLogSource(string sourceName) => new ManualLogSource(sourceName);
     }
 }

@@ -33,7 +33,6 @@ public class Case : Il2CppSystem.Object
     public CaseStatus caseStatus;
     public List<ResolveQuestion> resolveQuestions = new List<ResolveQuestion>();
     public bool isSolved, resolved;
-    public int resolveCount;
 
     public Case(string newName, CaseType newType, CaseStatus newStatus) { name = newName; caseType = newType; caseStatus = newStatus; }
 
@@ -59,7 +58,6 @@ public class Case : Il2CppSystem.Object
         }
         isSolved = solved;
         resolved = true;
-        resolveCount++;
         if (solved && GameplayController.Instance != null)
             foreach (var q in resolveQuestions) if (q.isCorrect) GameplayController.Instance.AddMoney(q.reward);
     }
@@ -115,7 +113,6 @@ public class MurderController : Il2CppSystem.Object
     public float pauseBetweenMurders = 24f;
     public float lastMurderTime;
     public List<MurderPreset> murderPresets = new List<MurderPreset>();
-    public int executed;
 
     public Murder GetCurrentMurder() => activeMurders.Count > 0 ? activeMurders[activeMurders.Count - 1] : null;
     public void SetProcGenKillerLoop(bool val) => procGenLoopActive = val;
@@ -136,7 +133,6 @@ public class MurderController : Il2CppSystem.Object
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void ExecuteNewMurder(MurderPreset preset)
     {
-        executed++;
         var cd = CityData.Instance;
         var pool = new System.Collections.Generic.List<Citizen>();
         foreach (var c in cd.citizenDirectory) if (!c.isDead && !c.isHomeless && c.home != null && c.job != null && !c.removedFromWorld) pool.Add(c);

@@ -47,6 +47,7 @@ public class NewAIController : Il2CppSystem.Object
     public float restrainTime;
     public Vector3 facing;
     public NewGameLocation patrolLocation;
+    public float patrolUntil;
     public NewGameLocation closeDoorsAfterLeaving;
 
     public NewAIGoal CreateNewGoal(AIGoalPreset newPreset, float newTrigerTime, float newDuration, NewNode newPassedNode, Interactable newPassedInteractable, NewGameLocation newPassedGameLocation, Il2CppSystem.Object newPassedGroup, MurderController.Murder newMurderRef, int newPassedVar)
@@ -72,7 +73,8 @@ public class NewAIController : Il2CppSystem.Object
 
     public void SetRestrained(bool val, float time) { restrained = val; restrainTime = val ? time : 0f; }
     public void SetFacingPosition(Vector3 pos) => facing = pos;
-    public void Patrol(NewGameLocation location) => patrolLocation = location;
+    // Walks about the location for the next game hour.
+    public void Patrol(NewGameLocation location) { patrolLocation = location; patrolUntil = SessionData.Instance.gameTime + 1f; }
     public void CloseDoorsNormallyAfterLeavingGamelocation(NewGameLocation location) => closeDoorsAfterLeaving = location;
 }
 

@@ -36,7 +36,7 @@ public class Interactable : Il2CppSystem.Object
     public List<DynamicPrint> df = new List<DynamicPrint>();
     public List<DynamicPrint> print = new List<DynamicPrint>();
     public int fp;
-    public bool save = true, removed;
+    public bool save = true;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public string GetName()
@@ -64,7 +64,6 @@ public class Interactable : Il2CppSystem.Object
     public void SafeDelete(bool removeFromCityData)
     {
         Detach();
-        removed = true;
         if (InteractableCreator.Instance != null) InteractableCreator.Instance.created.Remove(this);
         FreePointer();
     }

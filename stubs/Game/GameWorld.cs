@@ -11,7 +11,6 @@ namespace GameSim
     {
         // A frame is 0.2 real seconds; at normal speed the game clock runs 10 game seconds per real second.
         public const float CellM = 2.5f, WalkMps = 1.4f, FrameSec = 0.2f, ClockRate = 10f;
-        public static int Seed { get; private set; }
         public static NewAddress CityHall, PlayerHome;
         public static Interactable CaseTray;
         static readonly Dictionary<Human, List<NewNode>> _paths = new Dictionary<Human, List<NewNode>>();
@@ -26,10 +25,10 @@ namespace GameSim
         // ---------------------------------------------------------------- city generation
         public static void NewGame(int seed)
         {
-            Seed = seed;
             _rng = new System.Random(seed);
             UnityEngine.Random.rng = new System.Random(seed);
-            foreach (var o in new List<Object>(Object.Live)) if (!o.dontDestroyOnLoad && !(o is InteractablePreset) && !(o is FurnitureCluster) && !(o is FurniturePreset) && !(o is FurnitureClass)) Object.Destroy(o);
+            // The old world goes; assets and objects kept with DontDestroyOnLoad (and their components) stay.
+            foreach (var o in new List<Object>(Object.Live)) if (!o.dontDestroyOnLoad && !(o is Component c && c.gameObject.dontDestroyOnLoad)) Object.Destroy(o);
             _paths.Clear(); _nextRoutine.Clear(); _lastSeen.Clear();
             if (Toolbox.Instance == null) BuildToolbox();
             CityData.Instance = new CityData();
@@ -94,6 +93,7 @@ namespace GameSim
                 c.pieces.Add(Furniture(n + "Piece", n.StartsWith("Medicine") ? FurnitureClass.OwnershipClass.Locker : FurnitureClass.OwnershipClass.none));
                 Toolbox.Instance.allFurnitureClusters.Add(c);
             }
+            foreach (var o in Object.Live) Object.DontDestroyOnLoad(o);
         }
 
         static readonly Dictionary<(int, int), NewNode> _grid = new Dictionary<(int, int), NewNode>();
@@ -262,7 +262,6 @@ namespace GameSim
             var sd = SessionData.Instance;
             Time.deltaTime = FrameSec * Time.timeScale;
             Time.time += Time.deltaTime;
-            Time.frameCount++;
             float sim = sd != null && sd.play ? Time.deltaTime * sd.currentTimeMultiplier : 0f;
             if (sd != null) sd.gameTime += sim * ClockRate / 3600f;
             if (CityData.Instance != null && sim > 0f)
@@ -304,7 +303,7 @@ namespace GameSim
             if (g == null) { g = ai.CreateNewGoal(Routines, Hours, 24f, null, null, null, null, null, 0); g.priority = g.basePriority = 1f; }
             float h = Hours % 24f;
             NewNode dest;
-            if (ai.patrolLocation != null) dest = Random(ai.patrolLocation.nodes);
+            if (ai.patrolLocation != null && Hours < ai.patrolUntil) dest = Random(ai.patrolLocation.nodes);
             else if (c.isHomeless) dest = h >= 22f || h < 6f ? c.sleepPosition.node : Random(Random(CityData.Instance.streetDirectory).nodes);
             else if (h >= 22f || h < 7f) dest = Random(c.home.nodes);
             else if (h >= 9f && h < 17f && c.job != null && _rng.NextDouble() < 0.7) dest = Random(c.job.employer.address.nodes);

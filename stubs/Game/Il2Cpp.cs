@@ -40,11 +40,7 @@ namespace Il2CppSystem
 
 namespace Il2CppSystem.Collections.Generic
 {
-    public class List<T> : System.Collections.Generic.List<T>
-    {
-        public List() { }
-        public List(System.Collections.Generic.IEnumerable<T> items) : base(items) { }
-    }
+    public class List<T> : System.Collections.Generic.List<T> { }
 
     public class Dictionary<TKey, TValue> : System.Collections.Generic.Dictionary<TKey, TValue> { }
 }

@@ -87,7 +87,6 @@ namespace UnityEngine
             components.Add(c);
             return c;
         }
-        public T GetComponent<T>() where T : Component { foreach (var c in components) if (c is T t) return t; return null; }
     }
 
     public class Component : Object
@@ -115,7 +114,6 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
         public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get; internal set; }
     }
 
     public static class Input
@@ -128,14 +126,12 @@ namespace UnityEngine
     {
         internal static System.Random rng = new System.Random(0);
         public static float value => (float)rng.NextDouble();
-        public static float Range(float min, float max) => min + (max - min) * value;
         public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);
     }
 
     public static class Screen
     {
         public static int width { get; internal set; } = 1920;
-        public static int height { get; internal set; } = 1080;
     }
 
     public class GUIContent

@@ -89,7 +89,7 @@ public static class Host
                 foreach (var rec in CityData.Instance.surveillanceDirectory)
                 {
                     var last = rec.captures.Where(c => c.seen.Count > 0).Reverse().Take(3).Reverse();
-                    lines.Add($"  camera on {rec.interactable.node.gameLocation.name}: " + string.Join("; ", last.Select(c => $"{Time(c.time)} {string.Join(", ", c.seen.Select(h => h.citizenName))}")));
+                    lines.Add($"  camera on {rec.interactable.node.gameLocation.name}: " + string.Join("; ", last.Select(c => $"{HourText(c.time)} {string.Join(", ", c.seen.Select(h => h.citizenName))}")));
                 }
                 return string.Join(Environment.NewLine, lines);
             }
@@ -97,7 +97,7 @@ public static class Host
             {
                 if (p.currentGameLocation != World.CityHall) return "The case tray is at City Hall (goto City Hall).";
                 var ac = ActionController.Instance;
-                if (arg == "collect") ac.GetCaseForm(World.CaseTray, World.CaseTray.node, p);
+                if (arg == "collect") { ac.GetCaseForm(World.CaseTray, World.CaseTray.node, p); ResolveController.Instance.UpdateResolveFields(); }
                 else if (arg == "handin") ac.HandInCase(World.CaseTray, World.CaseTray.node, p);
                 else return "tray collect | tray handin";
                 return CaseText();
@@ -110,6 +110,7 @@ public static class Host
                 var q = c.resolveQuestions[n - 1];
                 q.input = arg.Substring(sp2 + 1).Trim();
                 q.UpdateCorrect(c);
+                ResolveController.Instance.ValidationUpdate();
                 return $"{n}. {q.name} = '{q.input}'";
             }
             case "set":
@@ -129,7 +130,7 @@ public static class Host
         return "Commands: <KeyCode> | wait <minutes> | goto <place or person> | search <person> | talk <person> | sit | tray collect | tray handin | answer <n> <text> | set <section>.<key> <value> | panel | case | quit";
     }
 
-    static string Time(float hours) => $"{(int)(hours % 24f):00}:{(int)(hours * 60f % 60f):00}";
+    static string HourText(float hours) => $"{(int)(hours % 24f):00}:{(int)(hours * 60f % 60f):00}";
 
     static string CaseText()
     {

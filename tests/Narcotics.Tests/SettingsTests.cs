@@ -1,0 +1,65 @@
+using GameSim;
+using Xunit;
+
+// Issue 8: the four settings the code used to ignore, each changing what it names.
+public class SettingsTests
+{
+    [Fact]
+    public void DealerSellIntervalHours_spaces_a_dealers_sales()
+    {
+        // No overdoses (an arrest re-paces the dealer) and no batch gap, so only the interval waits.
+        using (Play.Start(21, "Distribution.DealerSellIntervalHours 3", "Distribution.CookBatchGapHours 0",
+                          "Distribution.BuyerSearchRangeM 400", "Arrest.OverdoseDelayMinutes 100000"))
+        {
+            Host.Run("F5");
+            Assert.NotNull(Play.WaitFor("SOLD: ", 300));
+            float first = World.Hours;
+            Assert.NotNull(Play.WaitFor("SOLD: ", 400, nth: 2));
+            Assert.InRange(World.Hours - first, 3f, 4f);
+        }
+    }
+
+    [Fact]
+    public void BuyerSearchRangeM_limits_how_far_the_dealer_looks_for_a_buyer()
+    {
+        using (Play.Start(22, "Distribution.BuyerSearchRangeM 0"))
+        {
+            Host.Run("F5");
+            Assert.NotNull(Play.WaitFor("pottering", 300));
+            Host.Run("wait 20");
+            Assert.Null(Play.Find("SALE: "));
+            Host.Run("set Distribution.BuyerSearchRangeM 400");
+            Assert.NotNull(Play.WaitFor("SALE: ", 2, step: 0.2f));
+        }
+    }
+
+    [Fact]
+    public void CookBatchGapHours_makes_the_next_batch_wait_after_the_last()
+    {
+        using (Play.Start(23, "Distribution.CookBatchGapHours 2", "Distribution.BuyerSearchRangeM 400"))
+        {
+            Host.Run("F5");
+            Assert.NotNull(Play.WaitFor("cook made dose 1/", 300, step: 0.2f));
+            float first = World.Hours;
+            Assert.NotNull(Play.WaitFor("SOLD: ", 110));
+            Assert.Null(Play.Find("cook made dose 2/"));
+            Assert.NotNull(Play.WaitFor("cook made dose 2/", 200, step: 0.2f));
+            Assert.InRange(World.Hours - first, 1.99f, 2.02f);
+        }
+    }
+
+    [Fact]
+    public void ArrestGuardMinutes_ends_the_officers_guard_while_the_suspect_stays_cuffed()
+    {
+        using (Play.Start(24, "Arrest.ArrestGuardMinutes 20", "General.HijackChance 0"))
+        {
+            Host.Run("F8");
+            var arrest = Play.WaitFor(@"ARREST: ([^#]+)#\d+ restrained; officer", 30, step: 0.2f);
+            Assert.NotNull(arrest);
+            float at = World.Hours;
+            Assert.NotNull(Play.WaitFor("ends the guard over", 60, step: 0.2f));
+            Assert.InRange((World.Hours - at) * 60f, 19.7f, 20.4f);
+            Assert.True(Play.Person(arrest.Groups[1].Value).ai.restrained);
+        }
+    }
+}
