@@ -170,7 +170,7 @@ public class MurderController : Il2CppSystem.Object
     // The proc-gen loop: a new murder once the pause since the last one is over.
     public void Tick(float gameTime)
     {
-        if (!procGenLoopActive || !murderRoutineActive || !updateEnabled) return;
+        if (!procGenLoopActive || !updateEnabled) return;
         if (gameTime - lastMurderTime < pauseBetweenMurders) return;
         lastMurderTime = gameTime;
         ExecuteNewMurder(murderPresets.Count > 0 ? murderPresets[(int)(UnityEngine.Random.value * murderPresets.Count) % murderPresets.Count] : null);

@@ -240,6 +240,7 @@ namespace GameSim
             var office = workplaces.Find(w => w.name.Contains("Office"));
             Human owner = null;
             foreach (var c in cd.citizenDirectory) if (c.job != null && c.job.employer.address == office) { owner = c; break; }
+            if (owner == null) { owner = cd.citizenDirectory[3]; owner.job = new Occupation { name = JobAt(office.name), employer = new Company { name = office.name, address = office } }; }
             var desk = office.nodes[10];
             var cc = new ComputerController { name = "Computer" };
             cc.ic = InteractableCreator.Instance.CreateWorldInteractable(_computer, owner, owner, null, desk.position, Vector3.zero, null, null, "");

@@ -18,7 +18,7 @@ public class LogPanelGodModeTests
             other.LogInfo("[Narcotics] tagged line from elsewhere");
             Host.Run("wait 0.1");
 
-            var rows = GUI.Drawn.Skip(2).ToList();
+            var rows = UnityEngine.GUI.Drawn.Skip(2).ToList();
             Assert.Equal(20, rows.Count);
             Assert.Equal("[Narcotics][t] line 6", rows[0]);
             Assert.Equal(120, rows[18].Length);
@@ -27,7 +27,7 @@ public class LogPanelGodModeTests
             Assert.DoesNotContain(rows, r => r.Contains("noise"));
 
             Host.Run("F9");
-            Assert.Empty(GUI.Drawn);
+            Assert.Empty(UnityEngine.GUI.Drawn);
         }
     }
 

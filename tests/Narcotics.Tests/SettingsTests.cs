@@ -1,4 +1,9 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using BepInEx.Logging;
 using GameSim;
+using UnityEngine;
 using Xunit;
 
 // Issue 8: the four settings the code used to ignore, each changing what it names.
@@ -19,18 +24,40 @@ public class SettingsTests
         }
     }
 
-    [Fact]
-    public void BuyerSearchRangeM_limits_how_far_the_dealer_looks_for_a_buyer()
+    // Where each SALE line is logged: the path taken and the buyer's and dealer's nodes at that moment.
+    sealed class SaleSpy : ILogListener
     {
-        using (Play.Start(22, "Distribution.BuyerSearchRangeM 0"))
+        public readonly List<(string reason, Human dealer, Vector3 buyerAt, Vector3 dealerAt)> Sales = new List<(string, Human, Vector3, Vector3)>();
+        public void LogEvent(object sender, LogEventArgs e)
         {
-            Host.Run("F5");
-            Assert.NotNull(Play.WaitFor("pottering", 300));
-            Host.Run("wait 20");
-            Assert.Null(Play.Find("SALE: "));
-            Host.Run("set Distribution.BuyerSearchRangeM 400");
-            Assert.NotNull(Play.WaitFor("SALE: ", 2, step: 0.2f));
+            var m = Regex.Match(e.Data?.ToString() ?? "", @"SALE: ([^#]+)#\d+ will meet ([^#]+)#\d+ at (.*)\.$");
+            if (!m.Success) return;
+            Human d = Play.Person(m.Groups[1].Value), b = Play.Person(m.Groups[2].Value);
+            Sales.Add((m.Groups[3].Value, d, b.currentNode.position, d.currentNode.position));
         }
+        public void Dispose() { }
+    }
+
+    [Fact]
+    public void BuyerSearchRangeM_limits_how_far_off_the_buyer_is_found()
+    {
+        var spy = new SaleSpy();
+        Logger.Listeners.Add(spy);
+        try
+        {
+            using (Play.Start(22, "Distribution.BuyerSearchRangeM 3"))
+            {
+                Host.Run("F5");
+                Assert.NotNull(Play.WaitFor("SALE: ", 400));
+                var (reason, dealer, buyerAt, dealerAt) = spy.Sales[0];
+                // Near another camera the buyer is sought around the dealer; otherwise around the
+                // meeting spot the dealer is then sent to.
+                Vector3 from = reason.Contains("DIFFERENT camera") ? dealerAt
+                    : dealer.ai.goals.Single(g => g.priority >= 100000f).passedNode.position;
+                Assert.InRange(Vector3.Distance(buyerAt, from), 0f, 3f);
+            }
+        }
+        finally { Logger.Listeners.Remove(spy); }
     }
 
     [Fact]

@@ -12,6 +12,9 @@ public class SupplyChainTests
         using (Play.Start(3))
         {
             Host.Run("F5");
+            // The dead drop is a bin ranked on camera, within the range a camera films a person.
+            var drop = Play.Find(@"dead drop = .* on CCTV, off-axis=\d+deg eye=([\d.]+)m");
+            Assert.InRange(float.Parse(drop.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture), 0f, GameplayControls.Instance.humanCaptureRange);
             Assert.NotNull(Play.WaitFor("cook made dose 1/", 120));
             Assert.NotNull(Play.WaitFor(@"DEAD DROP: .* left x1", 120));
             Assert.NotNull(Play.WaitFor(@"COLLECT: .* picked up x1", 120));
