@@ -93,9 +93,7 @@ namespace Narcotics
                     GUI.color = new Color(0f, 0f, 0f, 0.8f);
                     GUI.Box(new Rect(8, 8, w, h), GUIContent.none);
                     GUI.color = Color.white;
-                    // The title text names F9 as a fixed key; it does not read KeyLogPanel, so it
-                    // is wrong if that binding is changed.
-                    GUI.Label(new Rect(18, 14, w - 20, lineH), "NARCOTICS debug log (F9 to hide)", _panelStyle);
+                    GUI.Label(new Rect(18, 14, w - 20, lineH), $"NARCOTICS debug log ({NarcoticsConfig.KeyLogPanel} to hide)", _panelStyle);
                     for (int i = 0; i < count; i++)
                         GUI.Label(new Rect(18, 14 + lineH * (i + 1.4f), w - 20, lineH), lines[i], _panelStyle);
                 }
