@@ -249,6 +249,9 @@ internal static class Diagnostics
                 string sceneLoc = "?";
                 try { if (mu.location != null) sceneLoc = mu.location.name; } catch { }
                 L.LogInfo($"[Narcotics][case]   scene/held-at (Murder.location): {sceneLoc}");
+                string weapon = "?";
+                try { if (mu.weapon != null) weapon = mu.weapon.presetName; } catch { }
+                L.LogInfo($"[Narcotics][case]   WEAPON: {weapon}");
                 if (caseType == "kidnap")
                 {
                     bool kp = false; int vsite = -1, rsite = -1, aid = -1, ransom = -1; bool vstr = false;

@@ -101,6 +101,7 @@ public class MurderController : Il2CppSystem.Object
         public int addressID, ransomAmount, ransomSiteID, victimSiteID;
         public bool kidnapKillPhase, victimSiteIsStreet;
         public Case murderCase;
+        public InteractablePreset weapon;
     }
 
     public static MurderController Instance;
@@ -140,7 +141,7 @@ public class MurderController : Il2CppSystem.Object
         Citizen killer = pool[UnityEngine.Random.Range(0, pool.Count)];
         pool.Remove(killer);
         Citizen victim = pool[UnityEngine.Random.Range(0, pool.Count)];
-        var m = new Murder { preset = preset, state = MurderState.executing, murderer = killer, victim = victim, location = victim.home, addressID = cd.gameLocationDirectory.IndexOf(victim.home) };
+        var m = new Murder { preset = preset, state = MurderState.executing, murderer = killer, victim = victim, location = victim.home, weapon = Toolbox.Instance.objectPresetDictionary["KitchenKnife"], addressID = cd.gameLocationDirectory.IndexOf(victim.home) };
         victim.isDead = true;
         m.state = MurderState.post;
         var c1 = new Case("Murder of " + victim.citizenName, Case.CaseType.murder, Case.CaseStatus.handInNotCollected);

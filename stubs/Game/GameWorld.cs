@@ -82,6 +82,7 @@ namespace GameSim
             _tray = Preset("CaseTray");
             _camera = Preset("SecurityCamera");
             Preset("Body");
+            Preset("KitchenKnife");
             _bin = Furniture("StreetTrashBin", FurnitureClass.OwnershipClass.Trash, binBag);
             _bench = Furniture("ParkBench", FurnitureClass.OwnershipClass.none);
             _desk = Furniture("OfficeDesk", FurnitureClass.OwnershipClass.Desk, drawer);

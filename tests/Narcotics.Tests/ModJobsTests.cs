@@ -195,6 +195,7 @@ public class ModJobsTests
             var m = Mc.activeMurders.Single();
             Host.Run("Delete");
             Assert.NotNull(Play.Find($"PERPETRATOR: {m.murderer.citizenName} #{m.murderer.humanID}  home: {m.murderer.home.name}"));
+            Assert.NotNull(Play.Find("WEAPON: KitchenKnife"));
             Host.Run("Backspace");
             Assert.NotNull(Play.Find($@"\[dump\] CASE 'Murder of {m.victim.citizenName}' type=murder questions=3"));
             Assert.NotNull(Play.Find($"correct='{m.murderer.citizenName}'"));
