@@ -190,12 +190,17 @@ namespace Narcotics
                 _pins.Remove(id);
                 NewAIController ai = null;
                 try { ai = ((Actor)mover).ai; } catch { }
-                NewAIGoal g = FindGoalByPtr(ai, pin.GoalPtr);
-                if (g == null) return;
-                try { g.basePriority = 0f; g.priority = 0f; g.isActive = false; } catch { }
-                try { g.Remove(); } catch { }
+                Drop(FindGoalByPtr(ai, pin.GoalPtr));
             }
             catch (Exception e) { Log("Release error: " + e.Message); }
+        }
+
+        /// Zeroes the goal's priorities, then removes it from its AI (as Cook does).
+        static void Drop(NewAIGoal g)
+        {
+            if (g == null) return;
+            try { g.basePriority = 0f; g.priority = 0f; g.isActive = false; } catch { }
+            try { g.Remove(); } catch { }
         }
 
         /// The mover's pinned goal for this node and preset: reused while the AI still holds it,
@@ -219,7 +224,7 @@ namespace Narcotics
                 NewAIGoal old = FindGoalByPtr(ai, pin.GoalPtr);
                 if (old != null && pin.NodePtr == nodePtr && pin.PresetPtr == presetPtr) return old;
                 // A new target (or a goal the AI dropped): the stale goal goes before the new one.
-                if (old != null) { try { old.basePriority = 0f; old.priority = 0f; old.isActive = false; old.Remove(); } catch { } }
+                Drop(old);
             }
             NewAIGoal g = null;
             try { g = ai.CreateNewGoal(preset, NowHours(), 9999f, node, null, loc, null, null, -2); }
