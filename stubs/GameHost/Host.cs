@@ -27,7 +27,9 @@ public static class Host
         return Plugin;
     }
 
-    public static void NewGame(int seed) => World.NewGame(seed);
+    public static int Seed { get; private set; }
+
+    public static void NewGame(int seed) => World.NewGame(Seed = seed);
 
     public static string Clock()
     {
@@ -125,9 +127,12 @@ public static class Host
                 return GUI.Drawn.Count == 0 ? "(nothing drawn)" : string.Join(Environment.NewLine, GUI.Drawn);
             case "case":
                 return CaseText();
+            case "new":
+                NewGame(arg.Length > 0 ? int.Parse(arg) : Seed);
+                return $"New game (seed {Seed}), {Clock()}.";
         }
         if (Enum.TryParse(line, true, out KeyCode key) && key != KeyCode.None) { World.Press(key); return ""; }
-        return "Commands: <KeyCode> | wait <minutes> | goto <place or person> | search <person> | talk <person> | sit | tray collect | tray handin | answer <n> <text> | set <section>.<key> <value> | panel | case | quit";
+        return "Commands: <KeyCode> | wait <minutes> | goto <place or person> | search <person> | talk <person> | sit | tray collect | tray handin | answer <n> <text> | set <section>.<key> <value> | panel | case | new [seed] | quit";
     }
 
     static string HourText(float hours) => $"{(int)(hours % 24f):00}:{(int)(hours * 60f % 60f):00}";

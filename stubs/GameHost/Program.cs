@@ -2,8 +2,7 @@
 using System;
 
 Host.Boot();
-Host.NewGame(args.Length > 0 ? int.Parse(args[0]) : 1);
-Console.WriteLine($"New game (seed {(args.Length > 0 ? args[0] : "1")}), {Host.Clock()}. Type a command (help for the list), quit to end.");
+Console.WriteLine(Host.Run("new " + (args.Length > 0 ? args[0] : "1")) + " Type a command (help for the list), quit to end.");
 for (string line; (line = Console.ReadLine()) != null && line.Trim() != "quit";)
 {
     string output = Host.Run(line);
