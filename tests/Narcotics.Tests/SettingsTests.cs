@@ -71,7 +71,10 @@ public class SettingsTests
             Assert.NotNull(Play.WaitFor("SOLD: ", 110));
             Assert.Null(Play.Find("cook made dose 2/"));
             Assert.NotNull(Play.WaitFor("cook made dose 2/", 200, step: 0.2f));
-            Assert.InRange(World.Hours - first, 1.99f, 2.02f);
+            // Not before the gap (less one 0.2 min step of measuring), and soon after it: a batch waits
+            // for the cook to stand at their lab spot, re-picked every 6-12 real s (1-2 game min) and
+            // reached across the 4x4-cell lab (15 m at 1.4 m/s, under 2 game min), so 6 min is ample.
+            Assert.InRange(World.Hours - first, 2f - 0.2f / 60f, 2f + 6f / 60f);
         }
     }
 
