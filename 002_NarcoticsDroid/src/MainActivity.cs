@@ -12,6 +12,7 @@ namespace Narcotics.Droid
         {
             base.OnCreate(savedInstanceState);
 
+            global::Xamarin.Essentials.Platform.Init(this, savedInstanceState);
             global::Xamarin.Forms.Forms.Init(this, savedInstanceState);
             LoadApplication(new App());
         }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace Android.App
 {
@@ -29,11 +30,58 @@ namespace Android.App
 
         public void StartActivity(Type type) => StartedActivities.Add(type);
 
+        // Intents for other apps (dialler, browser, mail, camera, gallery), oldest first, until the system
+        // (the host) carries them out. One started for a result waits for the other app's reply intent, or
+        // null when the user cancels (Android's onActivityResult).
+        public List<Android.Content.Intent> Intents { get; } = new List<Android.Content.Intent>();
+
+        public void StartActivity(Android.Content.Intent intent) => Intents.Add(intent);
+
+        public Task<Android.Content.Intent> StartActivityForResult(Android.Content.Intent intent)
+        {
+            intent.Reply = new TaskCompletionSource<Android.Content.Intent>();
+            Intents.Add(intent);
+            return intent.Reply.Task;
+        }
+
         public void Finish() => IsFinishing = true;
 
         public void OverridePendingTransition(int enterAnim, int exitAnim) => PendingTransition = (enterAnim, exitAnim);
 
         public virtual void OnBackPressed() => Finish();
+    }
+}
+
+namespace Android.Content
+{
+    // A request to another app: what to do, the URI it acts on, and its extras.
+    public sealed class Intent
+    {
+        public const string ActionView = "android.intent.action.VIEW";
+        public const string ActionSend = "android.intent.action.SEND";
+        public const string ActionPick = "android.intent.action.PICK";
+        public const string ActionImageCapture = "android.media.action.IMAGE_CAPTURE";
+        public const string ExtraEmail = "android.intent.extra.EMAIL";
+        public const string ExtraSubject = "android.intent.extra.SUBJECT";
+        public const string ExtraText = "android.intent.extra.TEXT";
+        public const string ExtraStream = "android.intent.extra.STREAM";
+
+        public Intent(string action, string data = null)
+        {
+            Action = action;
+            Data = data;
+        }
+
+        public string Action { get; }
+        public string Data { get; }
+        public Dictionary<string, object> Extras { get; } = new Dictionary<string, object>();
+        public TaskCompletionSource<Intent> Reply { get; internal set; }
+
+        public Intent PutExtra(string name, object value)
+        {
+            Extras[name] = value;
+            return this;
+        }
     }
 }
 

@@ -3,11 +3,13 @@
 // tests both drive it.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using Android.App;
+using Android.Content;
 using Android.OS;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -27,6 +29,7 @@ namespace AndroidHost
             var head = Assembly.Load("Narcotics.Droid");
             var output = new StringBuilder();
             Run(output, () => Start(head.GetTypes().Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)));
+            CarryOut(output);
             return output.Append(Screen()).ToString();
         }
 
@@ -47,7 +50,14 @@ namespace AndroidHost
             line = line.Trim();
             var words = line.Split(' ', 2);
             var rest = words.Length > 1 ? words[1].Trim() : "";
-            if (Activity?.Dialogs.Count > 0)
+            if (PhotoRequest() is Intent request)
+            {
+                if (line != "" && !File.Exists(line))
+                    return output.AppendLine($"no file: {line}").Append(Screen()).ToString();
+                Activity.Intents.Remove(request);
+                Run(output, () => request.Reply.SetResult(line == "" ? null : new Intent(null, Path.GetFullPath(line))));
+            }
+            else if (Activity?.Dialogs.Count > 0)
             {
                 if (!Answer(Activity.Dialogs[0], line))
                     return output.Append("answer one of: ").AppendLine(string.Join(" | ", Buttons(Activity.Dialogs[0]))).ToString();
@@ -69,8 +79,26 @@ namespace AndroidHost
             else
                 output.AppendLine("commands: tap <text> | tab <title> | type <field> <text> | back | quit");
             Run(output, () => { });
+            CarryOut(output);
             Closed = Activity.IsFinishing;
             return output.Append(Screen()).ToString();
+        }
+
+        // The camera or gallery waiting for the user's photo.
+        Intent PhotoRequest() => Activity?.Intents.FirstOrDefault(i => i.Reply != null);
+
+        // What the phone does with the intents the app started for other apps: dial, browse or mail.
+        void CarryOut(StringBuilder output)
+        {
+            foreach (var intent in Activity?.Intents.Where(i => i.Reply == null).ToList() ?? new List<Intent>())
+            {
+                Activity.Intents.Remove(intent);
+                if (intent.Action != Intent.ActionSend)
+                    output.AppendLine($"(phone) opens {intent.Data}");
+                else
+                    output.AppendLine($"(phone) mail to {string.Join(", ", (string[])intent.Extras[Intent.ExtraEmail])}, subject '{intent.Extras[Intent.ExtraSubject]}': {intent.Extras[Intent.ExtraText]}"
+                        + (intent.Extras.TryGetValue(Intent.ExtraStream, out var files) ? "; attached: " + string.Join(", ", ((string[])files).Select(Path.GetFileName)) : ""));
+            }
         }
 
         // Runs the action, then the main thread's waiting messages; a throw is reported, not fatal.
@@ -122,6 +150,8 @@ namespace AndroidHost
                     output.AppendLine($"  [{Text(button)}]");
                 else if (e is InputView input)
                     output.AppendLine($"  ({input.Placeholder}) {input.Text}");
+                else if (e is Image image && image.Source is FileImageSource file)
+                    output.AppendLine($"  image: {file.File}");
                 else if (e is WebView web && web.Source is HtmlWebViewSource html)
                     output.AppendLine($"  web page at {html.BaseUrl}: {Shorten(Regex.Replace(html.Html, "(?s)<style.*?</style>|<[^>]*>|&nbsp;", " "))}");
             }
@@ -130,6 +160,8 @@ namespace AndroidHost
                 output.AppendLine(dialog is AlertArguments alert ? $"-- {alert.Title} --\n{alert.Message}" : $"-- {((ActionSheetArguments)dialog).Title} --");
                 output.AppendLine("answer: " + string.Join(" | ", Buttons(dialog)));
             }
+            if (PhotoRequest() != null)
+                output.AppendLine("(phone) photo file, empty to cancel:");
             return output.ToString();
         }
 

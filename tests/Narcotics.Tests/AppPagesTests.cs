@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 namespace Narcotics.Tests
@@ -26,7 +27,6 @@ namespace Narcotics.Tests
             phone.Do("tap Selling of Drugs");
             Assert.Contains("-- Drug Free Landaria --\nPlease write the details before sending.\nanswer: OK", phone.Do("tap Send"));
             Assert.Contains("(Details of the suspect / incident) \n", phone.Do("OK"));
-            Assert.Contains("(Details of the suspect / incident) van at the school gate", phone.Do("type Details van at the school gate"));
             Assert.IsType<AddSuspectDetailsPage>(phone.Page());
 
             phone.Do("back");
@@ -38,14 +38,32 @@ namespace Narcotics.Tests
         }
 
         [Fact]
+        public void AReportWithAChosenPhotoIsMailedToTheBureauAndThePageCloses()
+        {
+            var phone = Accepted();
+            var photo = Path.Combine(Directory.CreateTempSubdirectory("narcotics-photo").FullName, "van.jpg");
+            File.WriteAllBytes(photo, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+            phone.Do("tap Storage Of Drugs");
+            phone.Do("type Details white van unloading boxes at night");
+            Assert.EndsWith("[Send]\n(phone) photo file, empty to cancel:\n", phone.Do("tap Choose Photo"));
+            Assert.Contains($"  image: {photo}\n", phone.Do(photo));
+            // A cancelled camera keeps the photo chosen before.
+            phone.Do("tap Take Photo");
+            Assert.Contains($"  image: {photo}\n", phone.Do(""));
+
+            Assert.StartsWith("(phone) mail to bureau@police.example, subject 'Storage Of Drugs': white van unloading boxes at night; attached: van.jpg\n== Northvale Constabulary ==\n", phone.Do("tap Send"));
+            Assert.IsType<MainPage>(phone.Page());
+        }
+
+        [Fact]
         public void AboutUsSwitchesTheLanguageBothWaysWithGuidelinesFollowing()
         {
             var phone = Accepted();
             Assert.Contains("web page at file:///android_asset/: Important Information", phone.Do("tab Guidelines"));
-            Assert.Contains("  Contact : Landaria Pradesh Police\n  or Email Us : bureau(at)police(dot)example\n  [Call Us]\n  [OurWebsite]\n  [Change language]", phone.Do("tab About Us"));
+            Assert.Contains("  Contact : Landaria Pradesh Police\n  or Email Us : bureau(at)police(dot)example\n  image: Callus\n  [Call Us]\n  image: Web\n  [OurWebsite]\n  [Change language]", phone.Do("tab About Us"));
 
             Assert.Contains("-- Call HP Narcotics --\nanswer: 📞 Mobile: 5550100100 | ☎ Phone: 5550100200 | Cancel", phone.Do("tap Call Us"));
-            Assert.DoesNotContain("!", phone.Do("Cancel"));
+            Assert.StartsWith("(phone) opens tel:+915550100100\n", phone.Do("Mobile"));
 
             Assert.Contains("-- Drug Free Landaria --\nAre You Sure you Want to Change Language From English To हिंदी\nanswer: Yes | No", phone.Do("tap Change language"));
             Assert.Contains("tabs: Infom | Guidelines | *About Us*", phone.Do("No"));

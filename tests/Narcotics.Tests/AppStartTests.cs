@@ -53,7 +53,7 @@ namespace Narcotics.Tests
             var phone = FreshInstall("1.2");
             phone.Launch();
             Assert.Contains("-- New Version --\nThere is a new version (v1.2) of this app available. Would you like to update now?\nanswer: Yes | No", phone.Do("tap Accept"));
-            phone.Do("No");
+            Assert.StartsWith("(phone) opens https://play.google.com/store/apps/details?id=YOUR_ANDROID_APP_ID&hl=en\n", phone.Do("Yes"));
             Assert.Empty(phone.Activity.Dialogs);
 
             Environment.SetEnvironmentVariable("NARCOTICS_STORE_VERSION", null);
