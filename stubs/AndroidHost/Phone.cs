@@ -90,7 +90,7 @@ namespace AndroidHost
         // What the phone does with the intents the app started for other apps: dial, browse or mail.
         void CarryOut(StringBuilder output)
         {
-            foreach (var intent in Activity?.Intents.Where(i => i.Reply == null).ToList() ?? new List<Intent>())
+            foreach (var intent in Activity.Intents.Where(i => i.Reply == null).ToList())
             {
                 Activity.Intents.Remove(intent);
                 if (intent.Action != Intent.ActionSend)
