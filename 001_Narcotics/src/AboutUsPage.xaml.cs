@@ -72,7 +72,7 @@ namespace Narcotics
             }
             else if (call == "☎ Phone: 5550100200")
             {
-                await Launcher.OpenAsync(uri: "tel: +915550100200");
+                await Launcher.OpenAsync(uri: "tel:+915550100200");
             }
         }
 

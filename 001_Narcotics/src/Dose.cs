@@ -276,19 +276,18 @@ namespace Narcotics
                     var c = contents[i]; if (c == null) { continue; }
                     int cid = 0; try { cid = c.meta; } catch { }
                     if (!IsOurMeta(cid, key)) { continue; }
+                    // The held dose is created first; when Create fails (a holder with no current
+                    // node) the stored dose stays in the furniture and collecting stops.
+                    if (Create(collector) == null) { break; }
                     try
                     {
-                        // The meta object is removed from the city data and its page entry dropped
-                        // before a held dose is created; if Create fails the stored dose is still
-                        // gone and removed is not increased.
+                        // The meta object is removed from the city data and its page entry dropped.
                         MetaObject m = CityData.Instance.FindMetaObject(cid);
                         if (m != null) { m.Remove(); }
                     }
                     catch { }
                     try { contents.RemoveAt(i); } catch { }
-                    // With a holder that has no current node Create returns null, so the return
-                    // value can be lower than the number of doses taken out of the furniture.
-                    if (Create(collector) != null) { removed++; }
+                    removed++;
                 }
             }
             catch (Exception e) { Log("CollectFromBin error: " + e.Message); }

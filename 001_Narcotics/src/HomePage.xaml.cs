@@ -100,13 +100,10 @@ namespace Narcotics
 
         async Task update()
         {
-            // double.Parse uses the current culture and accepts only one decimal point, so "1.2"
-            // parses to 1.2, but a three-part version such as "1.2.3" throws instead of comparing.
-            var currentVersionNumber = double.Parse(CrossLatestVersion.Current.InstalledVersionNumber);
-            var latestVersionNumber = double.Parse(await CrossLatestVersion.Current.GetLatestVersionNumber());
+            // Versions compare part by part, so "1.10" is newer than "1.9" and "1.2.3" parses too.
+            var currentVersionNumber = Version.Parse(CrossLatestVersion.Current.InstalledVersionNumber);
+            var latestVersionNumber = Version.Parse(await CrossLatestVersion.Current.GetLatestVersionNumber());
 
-            // Comparison is numeric, not per segment: "1.10" parses to 1.1 and counts as older
-            // than "1.9" (1.9).
             if (currentVersionNumber < latestVersionNumber)
             {
                 if (await DisplayAlert("New Version", $"There is a new version (v{latestVersionNumber}) of this app available. Would you like to update now?", "Yes", "No"))

@@ -59,6 +59,10 @@ namespace Narcotics.Tests
             Environment.SetEnvironmentVariable("NARCOTICS_STORE_VERSION", null);
             phone.Do("tap Narcoticsicon");
             Assert.Empty(phone.Activity.Dialogs);
+
+            // A three-part store version is compared part by part.
+            Environment.SetEnvironmentVariable("NARCOTICS_STORE_VERSION", "1.0.1");
+            Assert.Contains("There is a new version (v1.0.1)", phone.Do("tap Narcoticsicon"));
         }
     }
 }
