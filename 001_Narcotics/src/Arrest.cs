@@ -155,7 +155,7 @@ namespace Narcotics
                             // Prefers a walkable neighbour of the subject's node so the officer
                             // does not land on the subject's own cell. It falls back to the node
                             // itself when AdjacentWalkable returns null.
-                            try { ((Actor)Enforcer).Teleport(AdjacentWalkable(_subjectNode) ?? _subjectNode, null, true, false, true); }
+                            try { Enforcer.Teleport(AdjacentWalkable(_subjectNode) ?? _subjectNode, null, true, false, true); }
                             catch (Exception exT) { Log("enforcer teleport threw: " + exT.Message); }
                             Log("arrest: " + NarcoticsPlugin.Name(Enforcer) + " couldn't path in time - teleported to the scene.");
                             // Counts as contact even if the teleport threw, so a stalled approach
@@ -202,7 +202,7 @@ namespace Narcotics
                     _posted.RemoveAt(i); continue;
                 }
                 // re-hold the restraint each tick.
-                try { ((Actor)p.Subject).ai.SetRestrained(true, 2f); } catch { }
+                try { p.Subject.ai.SetRestrained(true, 2f); } catch { }
                 // After ArrestGuardMinutes the uniform goes back to its own patrol; the subject
                 // stays cuffed for the rest of the hold.
                 if (p.Enforcer != null && Herd.NowHours() >= p.GuardUntil) { Log($"officer {NarcoticsPlugin.Name(p.Enforcer)} ends the guard over {NarcoticsPlugin.Name(p.Subject)}."); try { Herd.Release(p.Enforcer); } catch { } p.Enforcer = null; }
@@ -212,7 +212,7 @@ namespace Narcotics
                     // Release clears the herding before Patrol is issued again. Without it, the
                     // patrol order could compete with an earlier ToNode drive.
                     try { Herd.Release(p.Enforcer); } catch { }
-                    try { if (p.GuardLoc != null) ((Actor)p.Enforcer).ai.Patrol(p.GuardLoc); } catch { }
+                    try { if (p.GuardLoc != null) p.Enforcer.ai.Patrol(p.GuardLoc); } catch { }
                     p.NextWander = Time.time + 20f;
                 }
                 if ((p.OpenCase && solved) || Herd.NowHours() >= p.HoldUntil)
@@ -228,7 +228,7 @@ namespace Narcotics
         {
             // Each call sits in its own try so that a failure in one does not skip freeing the
             // enforcer or clearing the lead.
-            try { if (p != null && p.Subject != null) { try { Herd.Release(p.Subject); } catch { } try { ((Actor)p.Subject).ai.SetRestrained(false, 0f); } catch { } } } catch { }
+            try { if (p != null && p.Subject != null) { try { Herd.Release(p.Subject); } catch { } try { p.Subject.ai.SetRestrained(false, 0f); } catch { } } } catch { }
             try { if (p != null && p.Enforcer != null) Herd.Release(p.Enforcer); } catch { }
             try { if (p != null && p.Subject != null) NarcCase.ClearLeadFor(p.Subject.humanID, "released from arrest"); } catch { }
         }
@@ -243,7 +243,7 @@ namespace Narcotics
         static void EnterDetain(bool selfArrest)
         {
             try { Herd.Release(Subject); } catch { }            // give control back
-            try { ((Actor)Subject).ai.SetRestrained(true, 2f); } catch { }   // cuffed
+            try { Subject.ai.SetRestrained(true, 2f); } catch { }   // cuffed
             if (_openCase) { try { NarcCase.OnSubjectArrested(Subject); } catch (Exception ex) { Log("case open error: " + ex.Message); } }
             try { Operation.OnArrestMade(); } catch { }
             // queue the scene for the per-tick guard (+release) hold.
@@ -251,12 +251,12 @@ namespace Narcotics
             p.GuardUntil = Herd.NowHours() + NarcoticsConfig.ArrestGuardMinutes / 60f;
             if (p.Enforcer != null)
             {
-                try { p.GuardLoc = ((Actor)Subject).currentGameLocation; } catch { }   // the custody location they'll be watched in
+                try { p.GuardLoc = Subject.currentGameLocation; } catch { }   // the custody location they'll be watched in
                 // Releases the herding from the approach so the Patrol order that follows takes
                 // effect.
                 try { Herd.Release(Enforcer); } catch { }           // give control back
                 // set the uniform on the custody watch — patrol the scene.
-                try { if (p.GuardLoc != null) ((Actor)Enforcer).ai.Patrol(p.GuardLoc); } catch { }
+                try { if (p.GuardLoc != null) Enforcer.ai.Patrol(p.GuardLoc); } catch { }
                 Log($"ARREST: {NarcoticsPlugin.Name(Subject)} restrained; officer {NarcoticsPlugin.Name(Enforcer)} set to patrol the scene. Cuffed ~{NarcoticsConfig.ArrestHoldHours:0}h (or until solved). {_posted.Count + 1} scene(s) active.");
             }
             else Log($"ARREST: {NarcoticsPlugin.Name(Subject)} restrained in place (no officer posted). {_posted.Count + 1} scene(s) active.");
@@ -333,7 +333,7 @@ namespace Narcotics
         {
             try
             {
-                if (Subject != null) { try { ((Actor)Subject).ai.SetRestrained(false, 0f); } catch { } }
+                if (Subject != null) { try { Subject.ai.SetRestrained(false, 0f); } catch { } }
                 if (Enforcer != null) { try { Herd.Release(Enforcer); } catch { } }
                 Log("RELEASED " + NarcoticsPlugin.Name(Subject) + " - arrest complete.");
             }
@@ -389,7 +389,7 @@ namespace Narcotics
         }
         static void Reset()
         {
-            try { if (Subject != null) { try { Herd.Release(Subject); } catch { } try { ((Actor)Subject).ai.SetRestrained(false, 0f); } catch { } } } catch { }
+            try { if (Subject != null) { try { Herd.Release(Subject); } catch { } try { Subject.ai.SetRestrained(false, 0f); } catch { } } } catch { }
             try { if (Enforcer != null) Herd.Release(Enforcer); } catch { }
             Active = false; Enforcer = null; Subject = null;
             _phase = Phase.Approach; _openCase = false;
@@ -443,7 +443,7 @@ namespace Narcotics
                 GameplayController gc = GameplayController.Instance;
                 Il2CppSystem.Collections.Generic.List<Human> ens = gc != null ? gc.enforcers : null;
                 if (ens == null) return null;
-                Human best = null; float bestD2 = float.MaxValue;
+                Human best = null; float bestD = float.MaxValue;
                 for (int i = 0; i < ens.Count; i++)
                 {
                     Human e = null; try { e = ens[i]; } catch { continue; }
@@ -455,10 +455,10 @@ namespace Narcotics
                     // Only UNIFORM or COMBAT outfits count. An off-duty officer in street clothes
                     // is skipped.
                     if (!IsUniformed(e)) continue;   // the arrestor must be UNIFORMED
-                    NewNode en = null; try { en = ((Actor)e).currentNode; } catch { }
+                    NewNode en = null; try { en = e.currentNode; } catch { }
                     if (en == null) continue;
                     float d; try { d = Vector3.Distance(sp, en.position); } catch { continue; }
-                    if (d < bestD2) { bestD2 = d; best = e; }
+                    if (d < bestD) { bestD = d; best = e; }
                 }
                 return best;
             }
@@ -485,7 +485,7 @@ namespace Narcotics
         /// A null human counts as dead. If the isDead read throws, the human counts as alive, so
         /// callers go on using it.
         /// </summary>
-        static bool Dead(Human h) { try { return h == null || ((Actor)h).isDead; } catch { return false; } }
+        static bool Dead(Human h) { try { return h == null || h.isDead; } catch { return false; } }
         static void Log(string m) { NarcoticsPlugin.Log.LogInfo("[Narcotics][arrest] " + m); }
     }
 }

@@ -54,12 +54,12 @@ internal static class Diagnostics
             {
                 // -1 marks a directory that is null or unreadable, as distinct from a real count
                 // of 0.
-                int hl = -1, cit = -1, adr = -1, apt = -1;
+                int hl = -1, cit = -1, adr = -1, homed = -1;
                 try { hl = cd.homelessDirectory != null ? cd.homelessDirectory.Count : -1; } catch { }
                 try { cit = cd.citizenDirectory != null ? cd.citizenDirectory.Count : -1; } catch { }
-                try { apt = cd.homedDirectory != null ? cd.homedDirectory.Count : -1; } catch { }
+                try { homed = cd.homedDirectory != null ? cd.homedDirectory.Count : -1; } catch { }
                 try { adr = cd.addressDirectory != null ? cd.addressDirectory.Count : -1; } catch { }
-                L.LogInfo($"[Narcotics]  homeless={hl}  homed={apt}  citizens={cit}  addresses={adr}");
+                L.LogInfo($"[Narcotics]  homeless={hl}  homed={homed}  citizens={cit}  addresses={adr}");
             }
             else L.LogInfo("[Narcotics]  CityData.Instance null (load a game first)");
         }
@@ -282,7 +282,7 @@ internal static class Diagnostics
         try
         {
             var job = h.job;
-            if (job != null) { var emp = job.employer; if (emp != null) { string en0 = "?", ad0 = "?"; try { en0 = emp.name; } catch { } try { if (emp.address != null) ad0 = emp.address.name; } catch { } work = en0 + " @ " + ad0; } }
+            if (job != null) { var emp = job.employer; if (emp != null) { string employerName = "?", employerAddress = "?"; try { employerName = emp.name; } catch { } try { if (emp.address != null) employerAddress = emp.address.name; } catch { } work = employerName + " @ " + employerAddress; } }
         }
         catch { }
         return $"{n} #{id}{(dead ? " (DEAD)" : "")}  home: {home}  work: {work}";
@@ -486,23 +486,23 @@ internal static class Diagnostics
         {
             if (!Operation.Active) { L.LogWarning("[Narcotics]  no active operation (press Start first)"); return; }
             var drops = new System.Collections.Generic.List<Operation.Dealer>();
-            var deals = Operation.Dealers;
-            for (int i = 0; i < deals.Count; i++) { var d = deals[i]; if (d != null && d.Drop != null) drops.Add(d); }
+            var dealers = Operation.Dealers;
+            for (int i = 0; i < dealers.Count; i++) { var d = dealers[i]; if (d != null && d.Drop != null) drops.Add(d); }
             if (drops.Count == 0) { L.LogWarning("[Narcotics]  no dead drops sited yet (they are placed when the distributor first runs)"); return; }
             // Same reset as for NPCs: dealers without a drop are filtered out each time, so the
             // count can change between presses.
             if (_dropCycle >= drops.Count) _dropCycle = 0;
-            var d2 = drops[_dropCycle];
+            var dealer = drops[_dropCycle];
             // For example, with three drops the index goes 0, 1, 2, 0; the modulo keeps it inside
             // the freshly built list.
             _dropCycle = (_dropCycle + 1) % drops.Count;
             var pl = Player.Instance;
             if (pl == null) return;
-            pl.Teleport(d2.Drop, null, true, false, true);
-            int doses = Operation.DropCount(d2);
+            pl.Teleport(dealer.Drop, null, true, false, true);
+            int doses = Operation.DropCount(dealer);
             string kind = "loose spot";
-            try { if (d2.Container != null && d2.Container.furniture != null) kind = d2.Container.furniture.name; } catch { }
-            L.LogInfo($"[Narcotics]  teleported to {NarcoticsPlugin.Name(d2.H)}'s dead drop ('{kind}') - holds x{doses} dose(s). Search it.");
+            try { if (dealer.Container != null && dealer.Container.furniture != null) kind = dealer.Container.furniture.name; } catch { }
+            L.LogInfo($"[Narcotics]  teleported to {NarcoticsPlugin.Name(dealer.H)}'s dead drop ('{kind}') - holds x{doses} dose(s). Search it.");
         }
         catch (Exception e) { L.LogWarning($"[Narcotics]  TeleportToNextDrop error: {e.Message}"); }
     }
@@ -547,9 +547,9 @@ internal static class Diagnostics
             if (h == null) return;
             int id = -1;
             try { id = h.humanID; } catch { }
-            bool home = false;
-            try { home = h.isHomeless; } catch { }
-            NarcoticsPlugin.Log.LogInfo($"[Narcotics][inspect:{via}] {NarcoticsPlugin.Name(h)} id={id} homeless={home} role={Operation.RoleOf(h)} drugDoses={Dose.CountIn(h)} consumables=[{ConsumablesSummary(h)}] sightings=[{SightingsSummary(h)}]");
+            bool homeless = false;
+            try { homeless = h.isHomeless; } catch { }
+            NarcoticsPlugin.Log.LogInfo($"[Narcotics][inspect:{via}] {NarcoticsPlugin.Name(h)} id={id} homeless={homeless} role={Operation.RoleOf(h)} drugDoses={Dose.CountIn(h)} consumables=[{ConsumablesSummary(h)}] sightings=[{SightingsSummary(h)}]");
         }
         catch (Exception e) { NarcoticsPlugin.Log.LogWarning($"[Narcotics]  inspect error: {e.Message}"); }
     }

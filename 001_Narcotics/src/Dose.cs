@@ -56,7 +56,7 @@ namespace Narcotics
                 NewNode node = null;
                 // A character that is not streamed in has no current node, so there is no position
                 // to create the item at.
-                try { node = ((Actor)holder).currentNode; } catch { }
+                try { node = holder.currentNode; } catch { }
                 if (node == null) { Log("Create: holder has no currentNode (unstreamed); skipping."); return null; }
 
                 InteractableCreator ic = null;
@@ -245,14 +245,14 @@ namespace Narcotics
             {
                 var page = FindBinPage(fl);
                 if (page == null) { return 0; }
-                string des = DrugItem.CurrentKey;
+                string key = DrugItem.CurrentKey;
                 var content = page.pageContent;
                 if (content == null) { return 0; }
                 for (int i = 0; i < content.Count; i++)
                 {
                     var c = content[i]; if (c == null) { continue; }
                     int id = 0; try { id = c.meta; } catch { }
-                    if (IsOurMeta(id, des)) { n++; }
+                    if (IsOurMeta(id, key)) { n++; }
                 }
             }
             catch { }
@@ -302,14 +302,14 @@ namespace Narcotics
             {
                 var page = FindBinPage(fl);
                 if (page == null) { return 0; }
-                string des = DrugItem.CurrentKey;
+                string key = DrugItem.CurrentKey;
                 var contents = page.pageContent;
                 if (contents == null) { return 0; }
                 for (int i = contents.Count - 1; i >= 0; i--)
                 {
                     var c = contents[i]; if (c == null) { continue; }
                     int id = 0; try { id = c.meta; } catch { }
-                    if (!IsOurMeta(id, des)) { continue; }
+                    if (!IsOurMeta(id, key)) { continue; }
                     try
                     {
                         MetaObject m = CityData.Instance.FindMetaObject(id);
@@ -500,7 +500,7 @@ namespace Narcotics
                 if (it == null) { return false; }
                 // A wrapper whose native object has been freed has a zero Pointer; reading
                 // inInventory on it would fault, so it counts as not held.
-                if (((Il2CppInterop.Runtime.InteropTypes.Il2CppObjectBase)it).Pointer == System.IntPtr.Zero) { return false; }
+                if (it.Pointer == System.IntPtr.Zero) { return false; }
                 Human carrier = it.inInventory;
                 return carrier != null && carrier.humanID == humanID;
             }
@@ -517,7 +517,7 @@ namespace Narcotics
             try
             {
                 if (it == null) { return false; }
-                if (((Il2CppInterop.Runtime.InteropTypes.Il2CppObjectBase)it).Pointer == System.IntPtr.Zero) { return false; }
+                if (it.Pointer == System.IntPtr.Zero) { return false; }
                 return it.inInventory == null;
             }
             catch { return false; }
@@ -534,7 +534,7 @@ namespace Narcotics
 
         private static string SafeLocName(NewGameLocation l)
         {
-            try { return ((UnityEngine.Object)l).name; } catch { return "?"; }
+            try { return l.name; } catch { return "?"; }
         }
 
         private static void Log(string m)

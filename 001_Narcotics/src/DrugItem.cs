@@ -307,8 +307,8 @@ namespace Narcotics
                 // Kept across scene loads and hidden, so the registered preset object stays alive
                 // while its key is in use.
                 UnityEngine.Object.DontDestroyOnLoad(p);
-                try { ((UnityEngine.Object)p).hideFlags = UnityEngine.HideFlags.HideAndDontSave; } catch { }
-                try { ((UnityEngine.Object)p).name = presetKey; } catch { }
+                try { p.hideFlags = UnityEngine.HideFlags.HideAndDontSave; } catch { }
+                try { p.name = presetKey; } catch { }
                 try { p.presetName = presetKey; } catch (Exception e) { Log("CreateDrug: set presetName failed: " + e.Message); }
 
                 try { p.inventoryCarryItem = false; } catch { }
@@ -408,13 +408,12 @@ namespace Narcotics
             try
             {
                 if (drug == null || at == null) return null;
-                NewGameLocation loc = ((Actor)at).currentGameLocation;
+                NewGameLocation loc = at.currentGameLocation;
                 if (loc == null) { Log("SpawnDoseAtActor: actor has no currentGameLocation"); return null; }
                 FurnitureLocation usedFurn;
-                Interactable spawned = loc.PlaceObject(drug, belongsTo, null, null, out usedFurn,
+                return loc.PlaceObject(drug, belongsTo, null, null, out usedFurn,
                     false, 0, -1, true, 0, InteractablePreset.OwnedPlacementRule.FromFurnitureLocationPreset,
-                    5, null, false, null, null, ((Actor)at).currentNode, "", true);
-                return spawned;
+                    5, null, false, null, null, at.currentNode, "", true);
             }
             catch (Exception e) { Log("SpawnDoseAtActor error: " + e.Message); return null; }
         }

@@ -96,7 +96,7 @@ namespace Narcotics
         {
             try
             {
-                NewAIController ai = mover != null ? ((Actor)mover).ai : null;
+                NewAIController ai = mover != null ? mover.ai : null;
                 if (ai == null) return false;
                 return ai.reactionState != 0;
             }
@@ -167,7 +167,7 @@ namespace Narcotics
             NewAIGoal g = PinGoal(mover, node, loc, preset);
             if (g == null) return;
             try { g.basePriority = 100000f; g.priority = 100000f; g.isActive = true; } catch { }
-            try { ((Actor)mover).ai.currentGoal = g; } catch { }
+            try { mover.ai.currentGoal = g; } catch { }
         }
 
         /// Soft hold: the goal gets top priority once, when it is created; the current goal is
@@ -189,7 +189,7 @@ namespace Narcotics
                 if (!_pins.TryGetValue(id, out pin)) return;
                 _pins.Remove(id);
                 NewAIController ai = null;
-                try { ai = ((Actor)mover).ai; } catch { }
+                try { ai = mover.ai; } catch { }
                 Drop(FindGoalByPtr(ai, pin.GoalPtr));
             }
             catch (Exception e) { Log("Release error: " + e.Message); }
@@ -209,7 +209,7 @@ namespace Narcotics
         static NewAIGoal PinGoal(Human mover, NewNode node, NewGameLocation loc, AIGoalPreset preset)
         {
             NewAIController ai = null;
-            try { ai = ((Actor)mover).ai; } catch { }
+            try { ai = mover.ai; } catch { }
             if (ai == null) return null;
             if (preset == null)
             {

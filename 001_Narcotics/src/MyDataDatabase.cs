@@ -30,8 +30,8 @@ namespace Narcotics
 
 		public string DeleteMyData()
 		{
-			// Deletes every MyData row; the query returns no rows, so the list is unused.
-			var listToDelete = conn.Query<MyData>("delete from MyData");
+			// Deletes every MyData row; the query returns no rows, so its result is discarded.
+			conn.Query<MyData>("delete from MyData");
 			return "success";
 		}
 	}

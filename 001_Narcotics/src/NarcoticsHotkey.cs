@@ -243,7 +243,7 @@ namespace Narcotics
     {
         static void Postfix(EvidenceRetailItem __instance, ref string __result)
         {
-            try { if (DrugDesc.IsOurDose(__instance)) __result = "A mysterious new substance"; }
+            try { if (DrugDesc.IsOurDose(__instance)) __result = DrugItem.DrugDescription; }
             catch { }
         }
     }
@@ -253,7 +253,7 @@ namespace Narcotics
     {
         static void Postfix(Evidence __instance, ref string __result)
         {
-            try { if (DrugDesc.IsOurDose(__instance)) __result = "A mysterious new substance"; }
+            try { if (DrugDesc.IsOurDose(__instance)) __result = DrugItem.DrugDescription; }
             catch { }
         }
     }

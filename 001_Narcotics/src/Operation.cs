@@ -150,8 +150,8 @@ namespace Narcotics
                 Human cook = PickCook();
                 if (cook == null) { Log("could not find a suitable cook."); return false; }
 
-                bool outside;
-                NewAddress lab = LabSiting.PickLab(cook, out outside);
+                bool usedHome;
+                NewAddress lab = LabSiting.PickLab(cook, out usedHome);
                 if (lab == null) { Log("could not site a lab for " + NarcoticsPlugin.Name(cook) + " (no vacant unit?)."); return false; }
 
                 DrugName = NarcNames.PickDrug();
@@ -656,12 +656,12 @@ namespace Narcotics
                                 // 1].
                                 if (cos > 1.0) cos = 1.0; else if (cos < -1.0) cos = -1.0;
                                 float offAx = (float)(Math.Acos(cos) * 180.0 / Math.PI);
-                                IntPtr np0; try { np0 = n.Pointer; } catch { continue; }
+                                IntPtr nodePtr; try { nodePtr = n.Pointer; } catch { continue; }
                                 int idx = _filmSpots.Count;
                                 _filmSpots.Add(new FilmSpot { Node = n, Pos = np, Cam = cam, Eye = d, OffAxis = offAx, Outside = nOutside });
                                 // _spotsByNode maps a native node pointer to indices into
                                 // _filmSpots. One node can be filmed by several cameras.
-                                List<int> lst; if (!_spotsByNode.TryGetValue(np0, out lst)) { lst = new List<int>(); _spotsByNode[np0] = lst; }
+                                List<int> lst; if (!_spotsByNode.TryGetValue(nodePtr, out lst)) { lst = new List<int>(); _spotsByNode[nodePtr] = lst; }
                                 lst.Add(idx);
                             }
                         }
@@ -900,12 +900,12 @@ namespace Narcotics
                 // A cook reacting to something is released so the game's reaction can play.
                 // Herding resumes on a later tick.
                 if (Herd.IsReacting(CookHuman)) { try { Herd.Release(CookHuman); } catch { } return; }
-                NewNode n0 = LabNode(CookHuman); if (n0 == null) return;
+                NewNode labNode = LabNode(CookHuman); if (labNode == null) return;
                 if (_cookPotter == null || Time.time >= _cookNextPotter)
                 {
                     // The cook wanders to a new random lab node every 6 to 12 real seconds so they
                     // look busy.
-                    _cookPotter = LabPotterNode(n0) ?? n0;
+                    _cookPotter = LabPotterNode(labNode) ?? labNode;
                     _cookNextPotter = Time.time + 6f + (float)_rng.NextDouble() * 6f;
                 }
                 _targetNode = _cookPotter;
@@ -922,7 +922,7 @@ namespace Narcotics
                 // only after the world dose exists.
                 if (Dose.CountIn(CookHuman) > 0)
                 {
-                    var it = Dose.Place(Lab, n0, CookHuman);
+                    var it = Dose.Place(Lab, labNode, CookHuman);
                     if (it != null) { LabStash.Add(it); Dose.Destroy(CookHuman); }
                     return;
                 }
@@ -1025,15 +1025,15 @@ namespace Narcotics
                     // A forced sale ignores each dealer's NextSell cooldown.
                     if (!_forceSale && Herd.NowHours() < dl.NextSell) continue;
                     if (Herd.IsReacting(dl.H)) continue;
-                    NewNode dpos0 = null; try { dpos0 = dl.H.currentNode; } catch { }
-                    if (dpos0 == null) continue;
+                    NewNode dealerNode = null; try { dealerNode = dl.H.currentNode; } catch { }
+                    if (dealerNode == null) continue;
                     // A forced sale looks for buyers within 400 m, and a normal one within
                     // BuyerSearchRangeM (at least 2 m, as PickPasserBy reads it).
                     float summon = _forceSale ? 400f : Math.Max(2f, NarcoticsConfig.BuyerSearchRangeM);
                     NewNode buyerSpot = null;
                     // The best case is a buyer near a spot seen by a camera other than the drop's
                     // camera, so the sale is filmed apart from the drop.
-                    Human best = PickBuyerForCameraDeal(dpos0.position, dl.DropCam, summon, out buyerSpot);
+                    Human best = PickBuyerForCameraDeal(dealerNode.position, dl.DropCam, summon, out buyerSpot);
                     string sellReason;
                     if (best != null && buyerSpot != null) sellReason = "a buyer near a DIFFERENT camera (street-level)";
                     else
@@ -1041,16 +1041,16 @@ namespace Narcotics
                         // Fallback order: a camera node near the dealer other than the drop
                         // camera, then any camera node, then the dealer's own node. If no buyer is
                         // near the chosen camera node, the dealer's own node is used.
-                        NewNode sv = NearestCameraVisibleNode(dpos0.position, 0f, 120f, dl.DropCam, false);
+                        NewNode sv = NearestCameraVisibleNode(dealerNode.position, 0f, 120f, dl.DropCam, false);
                         bool viewOk = sv != null;
-                        if (sv == null) sv = NearestCameraVisibleNode(dpos0.position, 0f, 120f, IntPtr.Zero, false);
-                        buyerSpot = sv != null ? sv : dpos0;
+                        if (sv == null) sv = NearestCameraVisibleNode(dealerNode.position, 0f, 120f, IntPtr.Zero, false);
+                        buyerSpot = sv != null ? sv : dealerNode;
                         best = PickBuyerNear(buyerSpot.position, summon);
                         if (best == null && sv != null)
                         {
-                            buyerSpot = dpos0;
+                            buyerSpot = dealerNode;
                             sv = null;
-                            best = PickBuyerNear(dpos0.position, summon);
+                            best = PickBuyerNear(dealerNode.position, summon);
                         }
                         sellReason = sv != null ? (viewOk ? "a different-camera node near the dealer" : "a camera node near the dealer (same as drop - no other near)") : "its own node (no camera near)";
                     }
@@ -1126,7 +1126,7 @@ namespace Narcotics
                         if (labNode == null) { EndJob(); break; }
                         _targetNode = labNode;
                         ArmLabDoorClose(_jobDist.H);
-                        if (!Herd.ToNodeSoft(_jobDist.H, labNode, Lab, 2f, null)) break;
+                        if (!Herd.ToNodeSoft(_jobDist.H, labNode, Lab, RangeM, null)) break;
                         // Dead stash entries are pruned before counting, so a deleted dose never
                         // ends the pickup early or gets picked up.
                         PruneLabStash();
@@ -1150,7 +1150,7 @@ namespace Narcotics
                         EnsureDrop(_jobDealer);
                         if (_jobDealer.Drop == null) { EndJob(); break; }
                         _targetNode = _jobDealer.Drop;
-                        if (!Herd.ToNodeSoft(_jobDist.H, _jobDealer.Drop, _jobDealer.DropLoc, 2f, null)) break;
+                        if (!Herd.ToNodeSoft(_jobDist.H, _jobDealer.Drop, _jobDealer.DropLoc, RangeM, null)) break;
                         bool haveBin = _jobDealer.Container != null;
                         // _dwellUntil of zero or less means the mover has just arrived. The first
                         // arrival tick only starts the dwell timer in game-hours.
@@ -1210,7 +1210,7 @@ namespace Narcotics
                         EnsureDrop(_jobDealer);
                         if (_jobDealer.Drop == null) { EndJob(); break; }
                         _targetNode = _jobDealer.Drop;
-                        if (!Herd.ToNodeSoft(_jobDealer.H, _jobDealer.Drop, _jobDealer.DropLoc, 2f, null)) break;
+                        if (!Herd.ToNodeSoft(_jobDealer.H, _jobDealer.Drop, _jobDealer.DropLoc, RangeM, null)) break;
                         bool haveBin = _jobDealer.Container != null;
                         if (_dwellUntil <= 0f)
                         {
@@ -1277,8 +1277,8 @@ namespace Narcotics
                         {
                             // The dwell starts only when dealer and buyer are both in place. Both
                             // are re-steered every tick until they are.
-                            bool dealerThere = Herd.ToNodeSoft(_jobDealer.H, _meetNode, dealerLoc, 2f, null);
-                            bool buyerThere = Herd.ToNode(_jobBuyer, _buyerMeetNode, buyerLoc, 2f, null);
+                            bool dealerThere = Herd.ToNodeSoft(_jobDealer.H, _meetNode, dealerLoc, RangeM, null);
+                            bool buyerThere = Herd.ToNode(_jobBuyer, _buyerMeetNode, buyerLoc, RangeM, null);
                             if (dealerThere && buyerThere)
                             {
                                 _dealDwellEndGT = Herd.NowHours() + Math.Max(0.01f, NarcoticsConfig.DealDwellMinutes / 60f);
@@ -1695,18 +1695,18 @@ namespace Narcotics
                 if (ls == null || seen == null) return;
                 int seenId = SafeId(seen);
                 float now = Herd.NowHours();
-                var toDel = new List<Human>();
+                var keys = new List<Human>();
                 try
                 {
                     // The keys are copied first, because the dictionary's entries are changed
                     // while walking through it.
                     var e = ls.Keys.GetEnumerator();
-                    while (e.MoveNext()) { Human k = e.Current; if (k != null) toDel.Add(k); }
+                    while (e.MoveNext()) { Human k = e.Current; if (k != null) keys.Add(k); }
                 }
                 catch { }
-                for (int i = 0; i < toDel.Count; i++)
+                for (int i = 0; i < keys.Count; i++)
                 {
-                    Human key = toDel[i];
+                    Human key = keys[i];
                     try
                     {
                         Human.Sighting sg = ls[key];
@@ -1771,7 +1771,7 @@ namespace Narcotics
             try
             {
                 if (Lab == null) return center;
-                var nodes = (Lab as NewGameLocation).nodes;
+                var nodes = Lab.nodes;
                 if (nodes == null || nodes.Count == 0) return center;
 
                 var exclude = new HashSet<IntPtr>();
@@ -2034,7 +2034,7 @@ namespace Narcotics
                     try { if (h.humanID == pid) continue; } catch { }
                     try { if (h.isHomeless) continue; } catch { }
                     try { if (h.home == null) continue; } catch { continue; }
-                    try { if ((object)h.job == null) continue; } catch { }
+                    try { if (h.job == null) continue; } catch { }
                     try { if (IsEnforcer(h.humanID)) continue; } catch { }
                     if (Alive(h)) pool.Add(h);
                 }
@@ -2112,7 +2112,7 @@ namespace Narcotics
 
         private static int PlayerId()
         {
-            try { if (Player.Instance != null) return ((Human)Player.Instance).humanID; } catch { }
+            try { if (Player.Instance != null) return Player.Instance.humanID; } catch { }
             return -1;
         }
         private static int SafeId(Human h) { try { return h.humanID; } catch { return -1; } }
@@ -2120,11 +2120,11 @@ namespace Narcotics
         {
             if (h == null) return false;
             // If reading isDead throws, the human counts as alive.
-            try { return !((Actor)h).isDead; } catch { return true; }
+            try { return !h.isDead; } catch { return true; }
         }
         private static string JobName(Human h)
         {
-            try { return (object)h.job != null ? h.job.name : "-"; } catch { return "?"; }
+            try { return h.job != null ? h.job.name : "-"; } catch { return "?"; }
         }
         private static void Log(string m) { NarcoticsPlugin.Log.LogInfo("[Narcotics][op] " + m); }
     }

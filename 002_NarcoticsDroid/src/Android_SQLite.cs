@@ -16,9 +16,7 @@ namespace Narcotics.Droid
             // absent.
             var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), dbFileName);
             // Each call opens a new connection the caller owns and must close.
-            var connection = new SQLiteConnection(path, true);
-
-            return connection;
+            return new SQLiteConnection(path, true);
         }
     }
 }
