@@ -11,7 +11,7 @@ namespace Narcotics
         /// Dialog texts for the language switch. They are set once in the constructor and read by
         /// LanguageBtn, so the dialog matches the language the page was built in.
         /// </summary>
-        private string Titil, Message, Btnone, Btntwo;
+        private string DialogTitle, Message, Btnone, Btntwo;
         public MyDataDatabase myDataDatabase;
 
         public AboutUsPage()
@@ -30,7 +30,7 @@ namespace Narcotics
                 this.Five.Text = "Call Us";
                 this.Six.Text = "E-Mail";
                 this.Seven.Text = "OurWebsite";
-                this.Titil = "Drug Free Landaria";
+                this.DialogTitle = "Drug Free Landaria";
                 this.Message = "Are You Sure you Want to Change Language From English To हिंदी";
                 this.Btnone = "Yes";
                 this.Btntwo = "No";
@@ -45,7 +45,7 @@ namespace Narcotics
                 this.Five.Text = "हमें कॉल करें";
                 this.Six.Text = "ईमेल";
                 this.Seven.Text = "हमारी वेबसाइट";
-                this.Titil = "नशा मुक्त हिमाचल";
+                this.DialogTitle = "नशा मुक्त हिमाचल";
                 this.Message = "क्या आप सुनिश्चित हैं कि आप भाषा हिंदी से English में  बदलना चाहते हैं";
 
                 this.Btnone = "हाँ";
@@ -102,8 +102,8 @@ namespace Narcotics
             this.myDataDatabase = new MyDataDatabase();
             var mylanguage = this.myDataDatabase.GetMyData(query: "Select LanguageSelected from MyData").ToList();
             // Returns true for the accept button (Btnone) and false for the cancel button.
-            bool messs = await this.DisplayAlert(title: this.Titil, message: this.Message, accept: this.Btnone, cancel: this.Btntwo);
-            if (messs)
+            bool confirmed = await this.DisplayAlert(title: this.DialogTitle, message: this.Message, accept: this.Btnone, cancel: this.Btntwo);
+            if (confirmed)
             {
                 var model = new MyData();
                 if (mylanguage.Count == 0)

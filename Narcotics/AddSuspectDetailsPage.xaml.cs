@@ -11,7 +11,7 @@ namespace Narcotics
     {
         MyDataDatabase myDataDatabase;
         FileResult photo;
-        string Titil, Message, Btnok;
+        string DialogTitle, Message, Btnok;
 
         public AddSuspectDetailsPage(string category)
         {
@@ -26,7 +26,7 @@ namespace Narcotics
                 Btn_Camera.Text = "Take Photo";
                 Btn_Gallery.Text = "Choose Photo";
                 Btn_Send.Text = "Send";
-                Titil = "Drug Free Landaria";
+                DialogTitle = "Drug Free Landaria";
                 Message = "Please write the details before sending.";
                 Btnok = "OK";
             }
@@ -37,7 +37,7 @@ namespace Narcotics
                 Btn_Camera.Text = "फोटो खींचें";
                 Btn_Gallery.Text = "फोटो चुनें";
                 Btn_Send.Text = "भेजें";
-                Titil = "नशा मुक्त प्रदेश";
+                DialogTitle = "नशा मुक्त प्रदेश";
                 Message = "कृपया भेजने से पहले विवरण लिखें।";
                 Btnok = "ठीक है";
             }
@@ -66,7 +66,7 @@ namespace Narcotics
         {
             if (string.IsNullOrWhiteSpace(Txt_Details.Text))
             {
-                await DisplayAlert(Titil, Message, Btnok);
+                await DisplayAlert(DialogTitle, Message, Btnok);
                 return;
             }
             var message = new EmailMessage(Lbl_Category.Text, Txt_Details.Text, "bureau@police.example");

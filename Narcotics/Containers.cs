@@ -72,19 +72,19 @@ namespace Narcotics
                 var seen = new HashSet<IntPtr>();
                 for (int i = 0; i < locs.Count; i++) CollectContainers(locs[i], anchor, cands, seen);
 
-                var clear = new List<Cand>();
+                var outside = new List<Cand>();
                 for (int i = 0; i < cands.Count; i++)
-                    if (cands[i].Outside) clear.Add(cands[i]);
+                    if (cands[i].Outside) outside.Add(cands[i]);
                 // Outside containers win as a whole group: one outside container 100 m away is
                 // chosen over an indoor one 5 m away.
-                var pool = clear.Count > 0 ? clear : cands;
+                var pool = outside.Count > 0 ? outside : cands;
                 // Unmeasurable candidates carry float.MaxValue from DistTo and therefore sort
                 // last.
                 pool.Sort((a, b) => a.Dist.CompareTo(b.Dist));
                 for (int i = 0; i < pool.Count && res.Count < n; i++) res.Add(pool[i].Fl);
 
-                Log($"sited {res.Count}/{n} container(s) near the lab ({clear.Count} outside / {cands.Count} total" +
-                    $", {locs.Count} location(s) scanned; using {(clear.Count > 0 ? "outside" : "any")}).");
+                Log($"sited {res.Count}/{n} container(s) near the lab ({outside.Count} outside / {cands.Count} total" +
+                    $", {locs.Count} location(s) scanned; using {(outside.Count > 0 ? "outside" : "any")}).");
                 // Logs at most the first 12 of the pool; entries below res.Count are the ones
                 // returned.
                 for (int i = 0; i < pool.Count && i < 12; i++)

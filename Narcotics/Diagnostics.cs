@@ -231,7 +231,7 @@ internal static class Diagnostics
                 try { mu = active[k]; } catch { }
                 if (mu == null) continue;
                 string caseType = "?";
-                try { var prz = mu.preset; if (prz != null) caseType = prz.caseType.ToString(); } catch { }
+                try { var preset = mu.preset; if (preset != null) caseType = preset.caseType.ToString(); } catch { }
                 string state = "?";
                 try { state = mu.state.ToString(); } catch { }
                 bool isCur = false;
@@ -419,8 +419,8 @@ internal static class Diagnostics
                 for (int i = 0; i < qs.Count; i++)
                 {
                     var q = qs[i]; if (q == null) continue;
-                    string nn = "?", inpt = "?", corr = "", valIn = "", inputEv = ""; 
-                    try { nn = q.name; } catch { }
+                    string questionName = "?", inpt = "?", corr = "", valIn = "", inputEv = ""; 
+                    try { questionName = q.name; } catch { }
                     try { inpt = q.inputType.ToString(); } catch { }
                     // Several accepted answers are joined with "|"; an empty result means no
                     // correct answers, or that they could not be read.
@@ -428,7 +428,7 @@ internal static class Diagnostics
                     try { valIn = q.input; } catch { }
                     try { inputEv = q.inputtedEvidence; } catch { }
                     bool opt = false; try { opt = q.isOptional; } catch { }
-                    L.LogInfo($"[Narcotics][dump]   q{i}: input={inpt} opt={opt} name='{nn}' correct='{corr}' input='{valIn}' inputEv='{inputEv}'");
+                    L.LogInfo($"[Narcotics][dump]   q{i}: input={inpt} opt={opt} name='{questionName}' correct='{corr}' input='{valIn}' inputEv='{inputEv}'");
                 }
             }
         }

@@ -18,10 +18,10 @@ namespace Narcotics
         {
             InitializeComponent();
             myDataDatabase = new MyDataDatabase();
-            List<MyData> resul = myDataDatabase.GetMyData("Select LanguageSelected from MyData").ToList();
+            List<MyData> result = myDataDatabase.GetMyData("Select LanguageSelected from MyData").ToList();
             // English is the default: Hindi is used only when the first row stores exactly
             // "Hindi", and an empty table falls back to English.
-            if (resul.Count == 0 || resul.ElementAt(0).LanguageSelected != "Hindi")
+            if (result.Count == 0 || result.ElementAt(0).LanguageSelected != "Hindi")
             {
                 this.TopLabel.Text = "Report Suspect / Incidence";
                 this.OneLbl.Text = "Shipment Coming / Going";

@@ -12,10 +12,10 @@ namespace Narcotics
 		{
 			InitializeComponent();
 			myDataDatabase = new MyDataDatabase();
-			var old_Data = myDataDatabase.GetMyData("Select LanguageSelected from MyData").ToList();
+			var myData = myDataDatabase.GetMyData("Select LanguageSelected from MyData").ToList();
 			// Only the first row's LanguageSelected decides; an empty table or any value other
 			// than "Hindi" gives the English titles.
-			if (old_Data.Count ==0 ||  old_Data.ElementAt(0).LanguageSelected != "Hindi")
+			if (myData.Count ==0 ||  myData.ElementAt(0).LanguageSelected != "Hindi")
 			{
 				Children.Add(new HomePage { Title = "Infom" });
 				Children.Add(new ReportPage { Title = "Guidelines" });

@@ -503,17 +503,17 @@ namespace Narcotics
         /// </summary>
         internal static float GameMurderIntervalHours()
         {
-            float om = 24f;
-            try { MurderController mc = MurderController.Instance; if (mc != null) om = mc.pauseBetweenMurders; }
+            float pause = 24f;
+            try { MurderController mc = MurderController.Instance; if (mc != null) pause = mc.pauseBetweenMurders; }
             catch { }
             if (!_loggedMurderInterval)
             {
                 _loggedMurderInterval = true;
-                Log("[cadence] game pauseBetweenMurders raw=" + om.ToString("0.##") + "; using it (clamped 8-96) as the inter-case gap in game-hours.");
+                Log("[cadence] game pauseBetweenMurders raw=" + pause.ToString("0.##") + "; using it (clamped 8-96) as the inter-case gap in game-hours.");
             }
-            if (om < 8f) om = 8f;
-            else if (om > 96f) om = 96f;
-            return om;
+            if (pause < 8f) pause = 8f;
+            else if (pause > 96f) pause = 96f;
+            return pause;
         }
         private static bool _loggedMurderInterval;
         /// <summary>
@@ -1792,7 +1792,7 @@ namespace Narcotics
                 }
                 catch { }
 
-                IntPtr ctr = IntPtr.Zero; try { if (_cookPotter != null) ctr = _cookPotter.Pointer; } catch { }
+                IntPtr currentPotter = IntPtr.Zero; try { if (_cookPotter != null) currentPotter = _cookPotter.Pointer; } catch { }
                 var pool = new List<NewNode>();
                 for (int i = 0; i < nodes.Count; i++)
                 {
@@ -1804,7 +1804,7 @@ namespace Narcotics
                     IntPtr ptr;
                     try { ptr = n.Pointer; } catch { continue; }
                     if (exclude.Contains(ptr)) continue;
-                    if (ptr == ctr) continue;
+                    if (ptr == currentPotter) continue;
                     pool.Add(n);
                 }
                 if (pool.Count == 0) return center;

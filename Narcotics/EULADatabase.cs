@@ -24,9 +24,9 @@ namespace Narcotics
             // every page load keeps existing rows.
             conn.CreateTable<EULA>();
         }
-        public IEnumerable<EULA> GetEULA(string Querryhere)
+        public IEnumerable<EULA> GetEULA(string query)
         {
-            return (from t in conn.Query<EULA>(Querryhere) select t).ToList();
+            return (from t in conn.Query<EULA>(query) select t).ToList();
         }
         public String AddEULA(EULA service)
         {
@@ -40,11 +40,11 @@ namespace Narcotics
             conn.Query<EULA>("delete from EULA");
             return "success";
         }
-        public String CustomEULA(string querry)
+        public String CustomEULA(string query)
         {
             // The SQL text runs as given, with no parameters, so the caller owns its content and
             // quoting.
-            conn.Query<EULA>(querry);
+            conn.Query<EULA>(query);
             return "success";
         }
     }
